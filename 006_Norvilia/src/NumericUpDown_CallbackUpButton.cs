@@ -1,0 +1,36 @@
+namespace Norvilia
+{
+    /// <summary>
+    /// Attached callback to run when the up button is released; it receives the field's model info
+    /// object.
+    /// </summary>
+    public class NumericUpDown_CallbackUpButton
+    {
+        /// <summary>
+        /// 表示依附屬性
+        /// </summary>
+        public static readonly System.Windows.DependencyProperty ValueProperty = System.Windows.DependencyProperty.RegisterAttached(
+            "Value", typeof(System.Action<object>), typeof(NumericUpDown_CallbackUpButton), new System.Windows.PropertyMetadata());
+
+        /// <summary>
+        /// 获取值
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <returns></returns>
+        public static System.Action<object> GetValue(System.Windows.DependencyObject obj)
+        {
+            // Null when unset; holders must check before invoking.
+            return (System.Action<object>)obj.GetValue(ValueProperty);
+        }
+
+        /// <summary>
+        /// 设置值
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <param name="value"></param>
+        public static void SetValue(System.Windows.DependencyObject obj, System.Action<object> value)
+        {
+            obj.SetValue(ValueProperty, value);
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Reactive.Disposables;
+using Norvilia.Models;
+using Prism.Mvvm;
+using Prism.Regions;
+using Reactive.Bindings;
+using Reactive.Bindings.Extensions;
+
+namespace Norvilia.ViewModels
+{
+    /// <summary>
+    /// This view model is rebuilt on every navigation to this step. Its subscriptions end when it
+    /// is disposed.
+    /// </summary>
+    [RegionMemberLifetime(KeepAlive = false)]
+    public class AsImportBlockThirdViewModel : BindableBase, IDisposable
+    {
+        private readonly CompositeDisposable _disposables = new CompositeDisposable();
+
+        private readonly IRegionManager _regionManager;
+
+
+        public ReactiveCommand CancelClick { get; }
+
+        public ReactiveCommand BackClick { get; }
+
+        public ReactiveCommand DoneClick { get; }
+
+
+        private readonly ImportButtonThirdEnableModel _importButtonThirdEnableModel;
+
+        public ReactiveProperty<bool> IsEnableImportButtonThird { get; set; }
+
+        public AsImportBlockThirdViewModel(IRegionManager rm, ImportButtonThirdEnableModel importButtonThirdEnableModel)
+        {
+            _regionManager = rm;
+
+            CancelClick = new ReactiveCommand().AddTo(_disposables);
+            // Cancel and Done both return to the first step in "TabBlock". Back goes to the second
+            // step.
+            CancelClick.Subscribe(() => _regionManager.RequestNavigate("TabBlock", "AsImportBlockFirst"));
+
+            BackClick = new ReactiveCommand().AddTo(_disposables);
+            BackClick.Subscribe(() => _regionManager.RequestNavigate("TabBlock", "AsImportBlockSecond"));
+
+            DoneClick = new ReactiveCommand().AddTo(_disposables);
+            DoneClick.Subscribe(() => _regionManager.RequestNavigate("TabBlock", "AsImportBlockFirst"));
+
+
+            _importButtonThirdEnableModel = importButtonThirdEnableModel;
+
+            // This is kept two-way with the same model's IsEnableButton that the list view model
+            // writes. That is how the list selection enables this step's import button.
+            IsEnableImportButtonThird = _importButtonThirdEnableModel
+                .IsEnableButton.ToReactivePropertyAsSynchronized(isEnable => isEnable.Value).AddTo(_disposables);
+        }
+
+        void IDisposable.Dispose()
+        {
+            _disposables.Dispose();
+        }
+    }
+}
