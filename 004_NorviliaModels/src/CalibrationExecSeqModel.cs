@@ -152,7 +152,7 @@ namespace Norvilia.Models
                                 byte[] iv = null;
                                 // Salt and IV come back from the key derivation and are then used
                                 // to decrypt the device's own stored password.
-                                _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref salt, ref iv);
+                                _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out salt, out iv);
                                 password = _commonCryptokeyModel.Decrypt(obj.Cryptokey.Cryptokey, salt, iv);
                             }
                         }

@@ -130,7 +130,7 @@ namespace Norvilia.Models
                                 {
                                     byte[] salt = null;
                                     byte[] iv = null;
-                                    _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref salt, ref iv);
+                                    _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out salt, out iv);
                                     password = _commonCryptokeyModel.Decrypt(obj.Cryptokey.Cryptokey, salt, iv);
                                 }
                             }

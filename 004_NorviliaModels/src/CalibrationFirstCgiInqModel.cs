@@ -124,7 +124,7 @@ namespace Norvilia.Models
                         // decrypted with a key and IV derived from the admin cryptokey.
                         byte[] key = null;
                         byte[] iv = null;
-                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref key, ref iv);
+                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out key, out iv);
                         pass = _commonCryptokeyModel.Decrypt(search.Cryptokey.Cryptokey, key, iv);
                     }
 

@@ -118,7 +118,7 @@ namespace Norvilia.Models
                     } else {
                         byte[] key = null;
                         byte[] iv = null;
-                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref key, ref iv);
+                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out key, out iv);
                         pass = _commonCryptokeyModel.Decrypt(search.Cryptokey.Cryptokey, key, iv);
                     }
 

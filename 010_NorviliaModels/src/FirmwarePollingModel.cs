@@ -264,7 +264,7 @@ namespace Norvilia.Models
                     else
                     {
                         Byte[] saveKey = null, saveIv = null;
-                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref saveKey, ref saveIv);
+                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out saveKey, out saveIv);
                         password = _commonCryptokeyModel.Decrypt(jsonSearch.Cryptokey.Cryptokey, saveKey, saveIv);
                     }
 

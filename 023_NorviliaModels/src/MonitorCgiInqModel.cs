@@ -87,7 +87,7 @@ namespace Norvilia.Models
                         byte[] key = null, initVec = null;
                         // A device-specific password is stored encrypted, with key and IV derived
                         // from the administrator password.
-                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref key, ref initVec);
+                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out key, out initVec);
                         pass = _commonCryptokeyModel.Decrypt(searchInfo.Cryptokey.Cryptokey, key, initVec);
                     }
 

@@ -276,7 +276,7 @@ namespace Norvilia.Models
                     {
                         byte[] key = new byte[0];
                         byte[] iv = new byte[0];
-                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref key, ref iv);
+                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out key, out iv);
                         pass = _commonCryptokeyModel.Decrypt(search.Cryptokey.Cryptokey, key, iv);
                     }
 

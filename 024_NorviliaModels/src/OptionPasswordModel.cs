@@ -43,9 +43,9 @@ namespace Norvilia.Models
             dstJsonInfo.Admin = _bcryptModel.GenHash(newPassword);
 
             byte[] currentKey = null, currentIV = null;
-            _passwordModel.GenKeyFromPassword(currentPassword, ref currentKey, ref currentIV);
+            _passwordModel.GenKeyFromPassword(currentPassword, out currentKey, out currentIV);
             byte[] newKey = null, newIV = null;
-            _passwordModel.GenKeyFromPassword(newPassword, ref newKey, ref newIV);
+            _passwordModel.GenKeyFromPassword(newPassword, out newKey, out newIV);
 
             foreach (var srcSearch in srcJsonInfo.Search)
             {

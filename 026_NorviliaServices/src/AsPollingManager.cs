@@ -22,7 +22,7 @@ namespace Norvilia.Services
         /// <param name="interval"> ポーリング間隔</param>
         /// <param name="callback"> 登録したアクション　object型の引数が必要です　</param>
         /// <param name="finishCallback"> ポーリング終了時のアクション</param>
-        public AsPollingManager(int interval, Action<object> callback, Action finishCallback)
+        public AsPollingManager(int interval, Action<object> callback, Action finishCallback = null)
         {
             // Passed unchanged to Thread.Sleep, so a negative value other than -1 makes the loop
             // throw.

@@ -130,8 +130,8 @@ namespace Norvilia.Models
 				if (!searchAry[cnt].IsSelected.Value || IsSameList(searchAry, cnt)){
 					continue;
 				}
-				// A device with no reply keeps the Timeout default.
-				AsRmipUdpSetting.RcvType rcvType = AsRmipUdpSetting.RcvType.Timeout;
+				// A device with no reply keeps the RcvType_Unknown default (a timeout).
+				AsRmipUdpSetting.RcvType rcvType = AsRmipUdpSetting.RcvType.RcvType_Unknown;
 				foreach (var src in rcvData){
 					if (searchAry[cnt].MacAddress.Value != src.macAddress){
 						continue;
@@ -140,14 +140,14 @@ namespace Norvilia.Models
 					break;
 				}
 
-				if (rcvType == AsRmipUdpSetting.RcvType.Timeout){
+				if (rcvType == AsRmipUdpSetting.RcvType.RcvType_Unknown){
 					searchAry[cnt].Status.Value = KMessage_Timeout;
 					searchAry[cnt].IsSuccess.Value = false;
 				}else{
-					if (rcvType == AsRmipUdpSetting.RcvType.ACK){
+					if (rcvType == AsRmipUdpSetting.RcvType.RcvType_Ack){
 						searchAry[cnt].Status.Value = KMessage_ACK;
 						searchAry[cnt].IsSuccess.Value = true;
-					}else if (rcvType == AsRmipUdpSetting.RcvType.NAK){
+					}else if (rcvType == AsRmipUdpSetting.RcvType.RcvType_Nak){
 						searchAry[cnt].Status.Value = KMessage_NAK;
 						searchAry[cnt].IsSuccess.Value = false;
 					}

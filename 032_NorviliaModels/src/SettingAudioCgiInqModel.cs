@@ -141,7 +141,7 @@ namespace Norvilia.Models
                         Byte[] key = null;
                         Byte[] iv = null;
 
-                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref key, ref iv);
+                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out key, out iv);
 
                         cryptokey = _commonCryptokeyModel.Decrypt(json.Cryptokey.Cryptokey, key, iv);
                     }

@@ -185,7 +185,7 @@ namespace Norvilia.Models
                         {
                             // Entries not sharing the admin key have their own key decrypted from
                             // the stored value using salt and iv derived from the admin key.
-                            _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref salt, ref iv);
+                            _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out salt, out iv);
                             pass = _commonCryptokeyModel.Decrypt(jsonInfoSearch.Cryptokey.Cryptokey, salt, iv);
                         }
                         // numSearch is the slot in _cgiSet; itr is the row position.

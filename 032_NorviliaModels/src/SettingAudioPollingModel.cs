@@ -198,7 +198,7 @@ namespace Norvilia.Models
                         // admin key, so it depends on the admin key staying the same.
                         byte[] pwdSalt = new byte[32];
                         byte[] iniVector = new byte[32];
-                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref pwdSalt, ref iniVector);
+                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out pwdSalt, out iniVector);
                         pass = _commonCryptokeyModel.Decrypt(configLine.Cryptokey.Cryptokey, pwdSalt, iniVector);
                     }
 

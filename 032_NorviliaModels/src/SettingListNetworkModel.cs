@@ -1,7 +1,4 @@
 using System;
-using AsCgiService;
-using AsJsonService;
-using AsCommonModel;
 using Reactive.Bindings;
 
 namespace Norvilia.Models

@@ -1,12 +1,7 @@
 using System;
-using AsCgiService;
-using AsCommonModel;
-using static AsCgiService.EnumConstant;
 
 using Reactive.Bindings;
 
-using AsJsonService;
-using AsPollingService;
 
 namespace Norvilia.Models
 {

@@ -210,7 +210,7 @@ namespace Norvilia.Models
                     }
                     else
                     {
-                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref key, ref iv);
+                        _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out key, out iv);
                         pass = _commonCryptokeyModel.Decrypt(info.Cryptokey.Cryptokey, key, iv);
                     }
 

@@ -226,7 +226,7 @@ namespace Norvilia.Models
                             {
                                 // The stored device password is decrypted with a key derived from
                                 // the admin password.
-                                _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), ref key, ref initv);
+                                _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out key, out initv);
                                 pass = _commonCryptokeyModel.Decrypt(search1.Cryptokey.Cryptokey, key, initv);
                             }
 

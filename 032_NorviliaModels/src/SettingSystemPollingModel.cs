@@ -205,8 +205,8 @@ namespace Norvilia.Models
                     byte[] _iv  = null;
                     _commonCryptokeyModel.GenKeyFromPassword(
                         _commonCryptokeyModel.Cryptokey(),
-                        ref _key,
-                        ref _iv
+                        out _key,
+                        out _iv
                     );
                     decryptPassword = _commonCryptokeyModel.Decrypt(
                         searchData.Cryptokey.Cryptokey,

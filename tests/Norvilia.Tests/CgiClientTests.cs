@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Norvilia.Services;
+using Xunit;
+
+namespace Norvilia.Tests
+{
+    public class CgiClientTests
+    {
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            var port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>A listener that answers inquiries with JSON and commands only to admin:pw.</summary>
+        private static HttpListener Listen(int port, ConcurrentQueue<string> seen)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = await listener.GetContextAsync(); } catch (Exception) { return; }
+                    seen.Enqueue(ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath);
+                    var good = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("admin:pw"));
+                    if (ctx.Request.HttpMethod == "GET")
+                    {
+                        var body = Encoding.UTF8.GetBytes("{\"MacAddress\":\"00:11:22:AA:BB:01\"}");
+                        ctx.Response.ContentType = "application/json";
+                        ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    else if (ctx.Request.Headers["Authorization"] != good)
+                    {
+                        ctx.Response.StatusCode = 401;
+                    }
+                    ctx.Response.Close();
+                }
+            });
+            return listener;
+        }
+
+        [Fact]
+        public void InqSetAndUnreachableAddress()
+        {
+            var port = FreePort();
+            var seen = new ConcurrentQueue<string>();
+            var listener = Listen(port, seen);
+            try
+            {
+                var ip = "127.0.0.1:" + port;
+                var inq = new TaskCompletionSource<(HttpStatusCode, Dictionary<string, string>)>();
+                new AsCgiManagerInq(ip, 1000, null, null).Inq("network", (s, d) => inq.SetResult((s, d)));
+                var (status, dic) = inq.Task.Result;
+                Assert.Equal(HttpStatusCode.OK, status);
+                Assert.Equal("00:11:22:AA:BB:01", dic["MacAddress"]);
+                Assert.Contains("GET /cgi/inquiry/network", seen);
+
+                var set = new AsCgiManagerSet(ip, 1000, "admin", "wrong");
+                var denied = new TaskCompletionSource<HttpStatusCode>();
+                set.Set("MicName", "A", s => denied.SetResult(s));
+                Assert.Equal(HttpStatusCode.Unauthorized, denied.Task.Result);
+                set.SetUserPath("admin", "pw");
+                var accepted = new TaskCompletionSource<HttpStatusCode>();
+                set.Set("MicName", "A", s => accepted.SetResult(s));
+                Assert.Equal(HttpStatusCode.OK, accepted.Task.Result);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+
+            var calls = 0;
+            var done = new ManualResetEventSlim();
+            new AsCgiManagerInq("127.0.0.1:" + port, 300, null, null, true).Inq("network", (s, d) =>
+            {
+                Interlocked.Increment(ref calls);
+                Assert.Equal(HttpStatusCode.RequestTimeout, s);
+                done.Set();
+            });
+            Assert.True(done.Wait(5000));
+            Thread.Sleep(700);
+            Assert.Equal(1, calls);
+        }
+    }
+}
