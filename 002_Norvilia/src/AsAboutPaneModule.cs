@@ -1,10 +1,10 @@
+using Norvilia.Views;
 using Prism.Ioc;
 using Prism.Modularity;
 
 namespace Norvilia {
     /// <summary>
-    /// Registers no types and does no work on initialization, so the view and view model must be
-    /// registered elsewhere.
+    /// Registers the about pane for navigation; it does no work on initialization.
     /// </summary>
     public class AsAboutPaneModule : IModule {
         public AsAboutPaneModule() {
@@ -14,6 +14,7 @@ namespace Norvilia {
         }
 
         public void RegisterTypes(IContainerRegistry containerRegistry) {
+            containerRegistry.RegisterForNavigation<AsAboutPane>();
         }
     }
 }

@@ -24,7 +24,8 @@ namespace Norvilia
         /// <param name="containerRegistry">containerRegistry of Prism</param>
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
-
+            containerRegistry.RegisterForNavigation<AsDialogBlock>();
+            containerRegistry.RegisterForNavigation<AsDialogBlockOutClose>();
         }
     }
 }

@@ -17,8 +17,7 @@ using System.Windows.Threading;
 namespace Norvilia
 {
     /// <summary>
-    /// Module with empty hooks: it registers no types and does nothing on initialization, so views
-    /// and view models must be registered elsewhere for navigation to resolve them.
+    /// Registers the import pages for navigation; it does nothing on initialization.
     /// </summary>
     public class AsImportBlockModule : IModule
     {
@@ -28,6 +27,7 @@ namespace Norvilia
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterForNavigation<AsImportBlockFirst>();
         }
     }
 }

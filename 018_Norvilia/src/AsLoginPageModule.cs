@@ -5,8 +5,7 @@ using Prism.Modularity;
 namespace Norvilia
 {
     /// <summary>
-    /// Both hooks are empty, so loading this module adds no registrations and runs no start-up
-    /// work.
+    /// Loading this module registers the two login pages for navigation and runs no start-up work.
     /// </summary>
     public class AsLoginPageModule : IModule
     {
@@ -16,6 +15,8 @@ namespace Norvilia
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterForNavigation<AsLoginPageInit>();
+            containerRegistry.RegisterForNavigation<AsLoginPageMain>();
         }
     }
 }

@@ -6,14 +6,14 @@ using Prism.Modularity;
 
 namespace Norvilia {
     /// <summary>
-    /// Module entry point; it registers no types and does no start-up work, so the block's view and
-    /// view models are resolved elsewhere.
+    /// Module entry point; it registers the block's views for navigation and does no start-up work.
     /// </summary>
     public class AsMessageBoxBlockModule : IModule {
         public void OnInitialized(IContainerProvider containerProvider) {
         }
 
         public void RegisterTypes(IContainerRegistry containerRegistry) {
+            containerRegistry.RegisterForNavigation<AsMessageBoxBlock>();
         }
     }
 }

@@ -1,10 +1,11 @@
+using Norvilia.Views;
 using Prism.Ioc;
 using Prism.Modularity;
 
 namespace Norvilia;
 
 /// <summary>
-/// Prism module for the option pane; it registers no types and does no start-up work.
+/// Prism module for the option pane; it registers the pane for navigation and does no start-up work.
 /// </summary>
 public class AsOptionPaneModule : IModule
 {
@@ -15,6 +16,6 @@ public class AsOptionPaneModule : IModule
 
 	public void RegisterTypes(IContainerRegistry containerRegistry)
 	{
-
+		containerRegistry.RegisterForNavigation<AsOptionPane>();
 	}
 }

@@ -1,11 +1,12 @@
+using Norvilia.Views;
 using Prism.Ioc;
 using Prism.Modularity;
 
 namespace Norvilia
 {
     /// <summary>
-    /// Prism loads this module for its view and view model only; it registers no services, so both
-    /// methods stay empty.
+    /// Prism loads this module for its view and view model only; it registers the view for
+    /// navigation and no services.
     /// </summary>
     public class AsProcessingBlockModule : IModule
     {
@@ -15,6 +16,7 @@ namespace Norvilia
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterForNavigation<AsProcessingBlock>();
         }
     }
 }

@@ -36,12 +36,14 @@ namespace Norvilia.Services
             _socket = new Socket(SocketType.Dgram, ProtocolType.Udp);
 
             //ポート、IPAD取得用
-            _remote = new IPEndPoint(IPAddress.Parse("255.255.255.255"), SERV_PORT);
+            string address = Environment.GetEnvironmentVariable("NORVILIA_RMIP_ADDRESS");
+            _remote = new IPEndPoint(IPAddress.Parse(string.IsNullOrEmpty(address) ? "255.255.255.255" : address), SERV_PORT);
 
             // Timeout in milliseconds. A receive that waits this long with no packet ends the
             // receive loop, so it bounds how long a scan listens after the last reply.
             _socket.ReceiveTimeout = rcvTimeout;
             _socket.Ttl = 64;
+            _socket.EnableBroadcast = true;
 
             //受信用の定義
             IPEndPoint myIP = new IPEndPoint(IPAddress.Any, 0);

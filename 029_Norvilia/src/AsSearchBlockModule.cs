@@ -1,3 +1,4 @@
+using Norvilia.Views;
 using Norvilia.Models;
 using Norvilia.ViewModels;
 using Prism.Ioc;
@@ -27,6 +28,8 @@ namespace Norvilia
         /// <param name="containerRegistry">コンテナーレジストリ</param>
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterForNavigation<AsSearchBlockLaunch>();
+            containerRegistry.RegisterForNavigation<AsSearchBlockThird>();
         }
     }
 }

@@ -1,4 +1,9 @@
+using System.Linq;
+using System.Reactive.Concurrency;
+using System.Threading;
+using Norvilia.Models;
 using Norvilia.ViewModels;
+using Reactive.Bindings;
 using Norvilia.Views;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -23,6 +28,19 @@ namespace Norvilia
         }
 
         /// <summary>
+        /// The models are shared: one instance of each serves every view model, so one page's
+        /// change reaches the others.
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            ReactivePropertyScheduler.SetDefault(new SynchronizationContextScheduler(SynchronizationContext.Current));
+            foreach (var type in typeof(LoginModel).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && t.Namespace == "Norvilia.Models" && t.Name.EndsWith("Model")))
+            {
+                containerRegistry.RegisterSingleton(type, type);
+            }
+        }
+
+        /// <summary>
         /// Every feature module must be listed here, or its views are never registered and
         /// navigation to them fails. The login page module and main page module are registered
         /// first.
@@ -30,20 +48,21 @@ namespace Norvilia
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
             //モジュールの追加
-            moduleCatalog.AddModule<Modules.AsLoginPage.AsLoginPageModule>();
-            moduleCatalog.AddModule<Modules.AsMainPage.AsMainPageModule>();
-            moduleCatalog.AddModule<Modules.AsDialogBlock.AsDialogBlockModule>();
-            moduleCatalog.AddModule<Modules.AsCalibrationBlock.AsCalibrationBlockModule>();
-            moduleCatalog.AddModule<Modules.AsExportBlock.AsExportBlockModule>();
-            moduleCatalog.AddModule<Modules.AsFirmwareBlock.AsFirmwareBlockModule>();
-            moduleCatalog.AddModule<Modules.AsImportBlock.AsImportBlockModule>();
-            moduleCatalog.AddModule<Modules.AsMessageBoxBlock.AsMessageBoxBlockModule>();
-            moduleCatalog.AddModule<Modules.AsMonitorBlock.AsMonitorBlockModule>();
-            moduleCatalog.AddModule<Modules.AsProcessingBlock.AsProcessingBlockModule>();
-            moduleCatalog.AddModule<Modules.AsSearchBlock.AsSearchBlockModule>();
-            moduleCatalog.AddModule<Modules.AsSettingBlock.AsSettingBlockModule>();
-            moduleCatalog.AddModule<Modules.AsTreeBlock.AsTreeBlockModule>();
-            moduleCatalog.AddModule<Modules.AsAboutPane.AsAboutPaneModule>();
+            moduleCatalog.AddModule<AsLoginPageModule>();
+            moduleCatalog.AddModule<AsMainPageModule>();
+            moduleCatalog.AddModule<AsDialogBlockModule>();
+            moduleCatalog.AddModule<AsCalibrationBlockModule>();
+            moduleCatalog.AddModule<AsFirmwareBlockModule>();
+            moduleCatalog.AddModule<AsImportBlockModule>();
+            moduleCatalog.AddModule<AsMessageBoxBlockModule>();
+            moduleCatalog.AddModule<AsMonitorBlockModule>();
+            moduleCatalog.AddModule<AsProcessingBlockModule>();
+            moduleCatalog.AddModule<AsSearchBlockModule>();
+            moduleCatalog.AddModule<AsSettingBlockModule>();
+            moduleCatalog.AddModule<AsTreeBlockModule>();
+            moduleCatalog.AddModule<AsAboutPaneModule>();
+            moduleCatalog.AddModule<AsOptionPaneModule>();
+            moduleCatalog.AddModule<AsModalDialogBlockModule>();
         }
     }
 }

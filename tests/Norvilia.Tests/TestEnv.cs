@@ -34,7 +34,7 @@ namespace Norvilia.Tests
         /// <summary>The config file, wherever the service put it below Root; null if none.</summary>
         public string ConfigPath => Directory.GetFiles(Root, "*.config", SearchOption.AllDirectories).SingleOrDefault();
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Environment.SetEnvironmentVariable("HOME", _home);
             Directory.Delete(Root, true);

@@ -289,7 +289,7 @@ namespace Norvilia.ViewModels
             // created during navigation, is not the one being detached.
             _commonDetachModel.Detach();
 
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.CALIBRATION_SECOND;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_CalibrationSecond;
 
             _regionManager.RequestNavigate("TabBlock", "AsCalibrationBlockSecond");
         }

@@ -71,7 +71,7 @@ namespace Norvilia.ViewModels
             IsVisibleProcessing.Value = true;
 
             // CurrentPage is set before SelectedTree so the reselection sees page one as current.
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.CALIBRATION_FIRST;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_CalibrationFirst;
 
             SelectedTree(() => { IsChangeToFirstPage.Value = true; });
         }

@@ -188,8 +188,8 @@ namespace Norvilia.ViewModels
         {
           // First pass: with no ticked row in Failed or Finished, including when nothing is
           // ticked, the button is disabled and the second pass is skipped.
-          if (oneRow.StateType.Value == FirmwareInfo.UpdateStateType.Failed ||
-              oneRow.StateType.Value == FirmwareInfo.UpdateStateType.Finished)
+          if (oneRow.StateType.Value == FirmwareInfo.UpdateStateType.KState_Error ||
+              oneRow.StateType.Value == FirmwareInfo.UpdateStateType.KState_Idle)
           {
             isVaild = true;
             break;
@@ -211,8 +211,8 @@ namespace Norvilia.ViewModels
       {
         if (oneRow.IsSelected.Value)
         {
-          if (oneRow.StateType.Value != FirmwareInfo.UpdateStateType.Failed &&
-              oneRow.StateType.Value != FirmwareInfo.UpdateStateType.Finished)
+          if (oneRow.StateType.Value != FirmwareInfo.UpdateStateType.KState_Error &&
+              oneRow.StateType.Value != FirmwareInfo.UpdateStateType.KState_Idle)
           {
             isVaild = false;
             break;
@@ -232,8 +232,8 @@ namespace Norvilia.ViewModels
         // unticked to drop below the limit.
         if (oneRow.IsSelected.Value == false)
         {
-          if (oneRow.StateType.Value == FirmwareInfo.UpdateStateType.Failed ||
-              oneRow.StateType.Value == FirmwareInfo.UpdateStateType.Finished)
+          if (oneRow.StateType.Value == FirmwareInfo.UpdateStateType.KState_Error ||
+              oneRow.StateType.Value == FirmwareInfo.UpdateStateType.KState_Idle)
           {
             oneRow.IsEnabled.Value = false;
           }
@@ -252,8 +252,8 @@ namespace Norvilia.ViewModels
         // or Finished.
         if (oneRow.IsSelected.Value == false)
         {
-          if (oneRow.StateType.Value == FirmwareInfo.UpdateStateType.Failed ||
-              oneRow.StateType.Value == FirmwareInfo.UpdateStateType.Finished)
+          if (oneRow.StateType.Value == FirmwareInfo.UpdateStateType.KState_Error ||
+              oneRow.StateType.Value == FirmwareInfo.UpdateStateType.KState_Idle)
           {
             oneRow.IsEnabled.Value = true;
           }

@@ -7,7 +7,6 @@ using Prism.Mvvm;
 using Prism.Regions;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
-using Reactive.Bindings.ObjectExtensions;
 
 namespace Norvilia.ViewModels
 {

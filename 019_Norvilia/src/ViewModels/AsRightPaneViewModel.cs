@@ -224,7 +224,7 @@ namespace Norvilia.ViewModels
             // and it leaves the tab lock and busy indicator for the monitor page to clear.
             IsEnabledTab.Value = false;
             IsVisibleProcessing.Value = true;
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Monitor;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_Monitor;
             IsEnabledRefreshButton.Value = true;
             _regionManager.RequestNavigate("TabBlock", "AsMonitorBlock");
             ClearRightRightBlock();
@@ -247,7 +247,7 @@ namespace Norvilia.ViewModels
             // Detaches before switching the page type and the tree, so that whatever is attached
             // for the old page is released before the new page starts.
             _commonDetachModel.Detach();
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Monitor;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_Monitor;
             // Only raises the IsChangeToMonitor flag once the tree selection completes. The actual
             // navigation runs in ChangeToMonitorBlock, through OnChangeToMonitor, which the view
             // is expected to fire when it sees the flag.
@@ -260,7 +260,7 @@ namespace Norvilia.ViewModels
             IsVisibleProcessing.Value = true;
 
             _commonDetachModel.Detach();
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Calibration;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_CalibrationFirst;
             SelectedTree(() => { IsChangeToCalibration.Value = true; });
         }
 
@@ -270,7 +270,7 @@ namespace Norvilia.ViewModels
             IsVisibleProcessing.Value = true;
 
             _commonDetachModel.Detach();
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Firmware;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_Firmware;
             SelectedTree(() => { IsChangeToFirmware.Value = true; });
         }
 
@@ -280,7 +280,7 @@ namespace Norvilia.ViewModels
             IsVisibleProcessing.Value = true;
 
             _commonDetachModel.Detach();
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Search;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_Search;
             // Search clears the tree instead of reselecting it. Export does the same.
             ClearTree(() => { IsChangeToSearch.Value = true; });
         }
@@ -291,7 +291,7 @@ namespace Norvilia.ViewModels
             IsVisibleProcessing.Value = true;
 
             _commonDetachModel.Detach();
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Import;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_Import;
             SelectedTree(() => { IsChangeToImport.Value = true; });
         }
 
@@ -301,7 +301,7 @@ namespace Norvilia.ViewModels
             IsVisibleProcessing.Value = true;
 
             _commonDetachModel.Detach();
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Export;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_Export;
             ClearTree(() => { IsChangeToExport.Value = true; });
         }
 
@@ -333,7 +333,7 @@ namespace Norvilia.ViewModels
             IsVisibleProcessing.Value = true;
 
             _commonDetachModel.Detach();
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Setting;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_SettingName;
             
             IsEnabledRefreshButton.Value = true;
             _regionManager.RequestNavigate("TabBlock", "AsSettingBlock");

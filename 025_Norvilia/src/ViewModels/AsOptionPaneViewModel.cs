@@ -245,7 +245,7 @@ public class AsOptionPaneViewModel : BindableBase, IDisposable
 			string pathThree = "";
 			// The current group selection is captured so the rebuilt tree can restore it; with
 			// nothing selected, null rebuilds without a selection.
-			_groupSelectModel.GetPath(ref bSel, ref pathOne, ref pathTwo, ref pathThree);
+			_groupSelectModel.GetPath(out bSel, out pathOne, out pathTwo, out pathThree);
 			if (bSel)
 			{
 				pathInfo = new GroupGenTreeModel.SelectPathInfo()

@@ -1,4 +1,3 @@
-using AsResources;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -135,7 +135,7 @@ namespace Norvilia.ViewModels
             IsAllSelected = SearchListFirstData
                             .ObserveElementObservableProperty(x => x.IsSelected)
                             .Select(x => IsSelected_OneToAll())
-                            .ToReactiveProperty(ReactivePropertyMode.Default);
+                            .ToReactiveProperty(mode: ReactivePropertyMode.Default);
             // Two-way link: ticking the header pushes to rows, and row changes recompute the
             // header through the pipeline above.
             IsAllSelected.Subscribe(x => IsSelected_AllToOne(x));

@@ -100,7 +100,7 @@ namespace Norvilia.ViewModels
 
                 // Stops polling, then reports Finish by hand so the finish handler runs its normal
                 // path for this step.
-                this._cgiCryptokeyPollingModel.UpdateState(SearchCgiPasswordPollingModel.TypeCgiPasswordAll.Finish);
+                this._cgiCryptokeyPollingModel.UpdateState(SearchCgiPasswordPollingModel.TypeCgiPasswordAll.KType_NextClick);
             });
 
             this._processingModel = processingModel;
@@ -217,10 +217,10 @@ namespace Norvilia.ViewModels
             var preType = this.TypeSuccessCgiPassword.Value;
             // The type is read and then reset to None, so a repeat signal with the same type is
             // not skipped as unchanged.
-            this.TypeSuccessCgiPassword.Value = SearchCgiPasswordPollingModel.TypeCgiPasswordAll.None;
+            this.TypeSuccessCgiPassword.Value = SearchCgiPasswordPollingModel.TypeCgiPasswordAll.KType_Unknown;
 
             // Only a Finish success moves on. Any other type only clears the state.
-            if (preType != SearchCgiPasswordPollingModel.TypeCgiPasswordAll.Finish) return;
+            if (preType != SearchCgiPasswordPollingModel.TypeCgiPasswordAll.KType_NextClick) return;
 
             // The third-step data is prepared here, so it is ready whichever handler ends up
             // navigating.
@@ -281,16 +281,16 @@ namespace Norvilia.ViewModels
             this.IsFinishCgiPassword.Value = false;
 
             var preType = this.TypeFinishCgiPassword.Value;
-            this.TypeFinishCgiPassword.Value = SearchCgiPasswordPollingModel.TypeCgiPasswordAll.None;
+            this.TypeFinishCgiPassword.Value = SearchCgiPasswordPollingModel.TypeCgiPasswordAll.KType_Unknown;
 
             switch (preType)
             {
                 // A cancelled check only re-enables the search button and never navigates.
-                case SearchCgiPasswordPollingModel.TypeCgiPasswordAll.Cancel:
+                case SearchCgiPasswordPollingModel.TypeCgiPasswordAll.KType_Polling:
                     this._searchButtonSecondEnableModel.SetEnableSearchButton();
                     break;
 
-                case SearchCgiPasswordPollingModel.TypeCgiPasswordAll.Finish:
+                case SearchCgiPasswordPollingModel.TypeCgiPasswordAll.KType_NextClick:
                     this._searchButtonSecondEnableModel.SetEnableSearchButton();
 
                     // Polls again when not every selected row is OK, or when no row is selected at
@@ -308,7 +308,7 @@ namespace Norvilia.ViewModels
             }
 
             // Only a Finish outcome goes on to the pairing with the success signal.
-            if (preType != SearchCgiPasswordPollingModel.TypeCgiPasswordAll.Finish) return;
+            if (preType != SearchCgiPasswordPollingModel.TypeCgiPasswordAll.KType_NextClick) return;
 
             bool isSuccess;
             

@@ -170,7 +170,7 @@ namespace Norvilia.ViewModels
         {
             IsEnabledTab.Value = false;
             IsVisibleProcessing.Value = true;
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Name;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_SettingName;
 
             SelectedTree(() =>
             {
@@ -182,7 +182,7 @@ namespace Norvilia.ViewModels
         {
             IsEnabledTab.Value = false;
             IsVisibleProcessing.Value = true;
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Audio;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_SettingAudio;
 
             SelectedTree(() =>
             {
@@ -194,7 +194,7 @@ namespace Norvilia.ViewModels
         {
             IsEnabledTab.Value = false;
             IsVisibleProcessing.Value = true;
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Network;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_SettingNetwork;
 
             SelectedTree(() =>
             {
@@ -206,7 +206,7 @@ namespace Norvilia.ViewModels
         {
             IsEnabledTab.Value = false;
             IsVisibleProcessing.Value = true;
-            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.System;
+            _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_SettingSystem;
 
             SelectedTree(() =>
             {

@@ -108,7 +108,7 @@ namespace Norvilia.ViewModels
             }
             // On the summary page no busy indicator is shown, because the selection first switches
             // to the overview page.
-            if (_groupSelectModel.CurrentPage != GroupSelectModel.PageType.Summary && IsVisibleProcessing != null)
+            if (_groupSelectModel.CurrentPage != GroupSelectModel.PageType.KPage_CalibrationSecond && IsVisibleProcessing != null)
                 IsVisibleProcessing.Value = true;
             CurrentGroupInfo.Value = groupInfo;
             SelectedTreeMain();
@@ -117,9 +117,9 @@ namespace Norvilia.ViewModels
         private void SelectedTreeMain()
         {
             // Coming from the summary page, switch to the overview page before loading the group.
-            if (_groupSelectModel.CurrentPage == GroupSelectModel.PageType.Summary)
+            if (_groupSelectModel.CurrentPage == GroupSelectModel.PageType.KPage_CalibrationSecond)
             {
-                _groupSelectModel.CurrentPage = GroupSelectModel.PageType.Overview;
+                _groupSelectModel.CurrentPage = GroupSelectModel.PageType.KPage_CalibrationFirst;
                 _regionManager.RequestNavigate("TabBlock", "AsCalibrationBlockFirst");
             }
             // The callback clears the busy indicator once the selection has been handled.

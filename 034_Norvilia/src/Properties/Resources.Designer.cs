@@ -46,5 +46,14 @@ namespace Norvilia.Properties {
                 resourceCulture = value;
             }
         }
+        
+        /// <summary>
+        ///   Looks up the licence text (RTF) shown by the About pane.
+        /// </summary>
+        internal static string eula {
+            get {
+                return ResourceManager.GetString("eula", resourceCulture);
+            }
+        }
     }
 }
