@@ -26,6 +26,7 @@ namespace Norvilia
         {
             containerRegistry.RegisterForNavigation<AsDialogBlock>();
             containerRegistry.RegisterForNavigation<AsDialogBlockOutClose>();
+            containerRegistry.RegisterForNavigation<AsDialogBlockBrowser>();
         }
     }
 }

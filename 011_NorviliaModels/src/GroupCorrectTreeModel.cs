@@ -112,10 +112,16 @@ namespace Norvilia.Models
         {
             // コンフィグファイル読み取り
             _readJsonInfo = _jsonModel.ReadConfigFile();
-            // Without a config file there is nothing to query. The flag is cleared and the
-            // callback is not invoked.
+            // Without a config file there is nothing to query. Completion is still signalled, and
+            // the flag is cleared.
             if (_readJsonInfo == null)
             {
+                if (_callbackFinish != null)
+                {
+                    _callbackFinish();
+                }
+
+
                 lock (_lockDoing)
                 {
                     _doing = false;

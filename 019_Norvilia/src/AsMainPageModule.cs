@@ -15,6 +15,7 @@ namespace Norvilia
 
 		public void RegisterTypes(IContainerRegistry containerRegistry)
 		{
+			containerRegistry.RegisterForNavigation<AsMainPage>();
 		}
 	}
 }

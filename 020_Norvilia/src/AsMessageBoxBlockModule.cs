@@ -14,6 +14,7 @@ namespace Norvilia {
 
         public void RegisterTypes(IContainerRegistry containerRegistry) {
             containerRegistry.RegisterForNavigation<AsMessageBoxBlock>();
+            containerRegistry.RegisterForNavigation<AsMessageBoxBlockSimple>();
         }
     }
 }

@@ -29,6 +29,8 @@ namespace Norvilia
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
             containerRegistry.RegisterForNavigation<AsSearchBlockLaunch>();
+            containerRegistry.RegisterForNavigation<AsSearchBlockFirst>();
+            containerRegistry.RegisterForNavigation<AsSearchBlockSecond>();
             containerRegistry.RegisterForNavigation<AsSearchBlockThird>();
         }
     }

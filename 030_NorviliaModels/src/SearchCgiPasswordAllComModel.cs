@@ -167,9 +167,9 @@ namespace Norvilia.Models
                     }
                     else
                     {
-                        // Polling reads the Username value, while a click reads the Raw value. A
-                        // device that fails validation is finished at once and never reaches a
-                        // manager.
+                        // Polling reads the Username value, a click the Raw value: one property
+                        // (SearchListSecondInfoUsername.Raw). A device that fails validation is
+                        // finished at once and never reaches a manager.
                         if (type == TypeCgiPasswordAll.KType_Polling)
                         {
                             username = second.Username.Username.Value;

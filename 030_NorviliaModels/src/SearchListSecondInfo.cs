@@ -29,7 +29,9 @@ namespace Norvilia.Models
             }
         }
         public ReactiveProperty<string> Username { get; set; } = new ReactiveProperty<string>("");
-        public ReactiveProperty<string> Raw { get; set; } = new ReactiveProperty<string>("");
+        // Raw is Username itself: the view writes the typed name to Raw, the config saver and
+        // password polling read Username.
+        public ReactiveProperty<string> Raw { get => Username; set => Username = value; }
 
         private ReactiveProperty<bool> _isSelected = new ReactiveProperty<bool>();
     }
