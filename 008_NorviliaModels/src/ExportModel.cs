@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Norvilia.Services;
 using Reactive.Bindings;
 
 
@@ -6,10 +10,12 @@ namespace Norvilia.Models
     public class ExportModel
     {
         private readonly ReactiveCollection<ExportInfo> _exportData;
+        private readonly CommonJsonModel _jsonModel;
 
 
-        public ExportModel()
+        public ExportModel(CommonJsonModel jsonModel)
         {
+            _jsonModel = jsonModel;
             // Fixed seed list of twenty entries. Order in the collection is the order a bound view
             // lists them and, presumably, the export order.
             _exportData = new ReactiveCollection<ExportInfo>
@@ -281,6 +287,63 @@ namespace Norvilia.Models
         public ReactiveCollection<ExportInfo> ExportData()
         {
             return _exportData;
+        }
+
+        /// <summary>
+        /// Replaces the rows with the configuration entries whose three paths match, none selected.
+        /// </summary>
+        public void GenList(string pathOne, string pathTwo, string pathThree)
+        {
+            _exportData.Clear();
+
+            var jsonInfo = _jsonModel.ReadConfigFile(null);
+            if (jsonInfo == null) return;
+
+            foreach (var data in jsonInfo.Search)
+            {
+                if (pathOne != data.PathOne)     continue;
+                if (pathTwo != data.PathTwo)     continue;
+                if (pathThree != data.PathThree) continue;
+                _exportData.Add(new ExportInfo(s =>
+                {
+                    s.IsSelected.Value = false;
+                    s.Name.Name.Value = data.Name;
+                    s.Name.IpAddress.Value = data.IpAddress;
+                    s.Description.Value = data.Description;
+                    s.PathOne.Value = data.PathOne;
+                    s.PathTwo.Value = data.PathTwo;
+                    s.PathThree.Value = data.PathThree;
+                }));
+            }
+        }
+
+        public void ClearList()
+        {
+            _exportData.Clear();
+        }
+
+        /// <summary>
+        /// Writes the configuration entries of the selected rows (matched by IP address) to the
+        /// file, in the config file's own JSON format, without the admin hash.
+        /// </summary>
+        public void Export(string fileName)
+        {
+            var jsonInfo = _jsonModel.ReadConfigFile(null);
+            if (jsonInfo == null) return;
+
+            var exportInfo = new AsJsonInfo
+            {
+                Version = AsJsonInfo.KVersion,
+                Search = new List<AsJsonInfoSearch>(),
+                Tree = new List<AsJsonInfoTree>(),
+            };
+            foreach (var row in _exportData)
+            {
+                if (!row.IsSelected.Value) continue;
+                exportInfo.Search.AddRange(jsonInfo.Search.FindAll(s => s.IpAddress == row.Name.IpAddress.Value));
+            }
+
+            File.WriteAllText(fileName, JsonConvert.SerializeObject(exportInfo, Formatting.Indented));
         }
     }
 }

@@ -120,8 +120,6 @@ namespace Norvilia.Models
                 {
                     _callbackFinish();
                 }
-
-
                 lock (_lockDoing)
                 {
                     _doing = false;

@@ -42,6 +42,9 @@ namespace Norvilia.Models
         private readonly SettingAudioCgiInqModel _settingAudioCgiInqModel;
         private readonly SettingAudioPollingModel _settingAudioPollingModel;
 
+        private readonly SettingNetworkGenListModel _settingNetworkGenListModel;
+        private readonly ExportModel _exportModel;
+
         private readonly CommonJsonModel _jsonModel;
         private readonly GroupModel _groupModel;
         private readonly MainPageTreeModel _mainPageTreeModel;
@@ -106,7 +109,9 @@ namespace Norvilia.Models
                                 CommonJsonModel jsonModel,
                                 GroupModel groupModel,
                                 MainPageTreeModel mainPageTreeModel,
-                                SearchCgiPasswordPollingModel searchCgiPasswordPollingModel)
+                                SearchCgiPasswordPollingModel searchCgiPasswordPollingModel,
+                                SettingNetworkGenListModel settingNetworkGenListModel,
+                                ExportModel exportModel)
         {
             _monitorGenListModel = monitorGenListModel;
             _monitorCgiInqModel = monitorCgiInqModel;
@@ -140,6 +145,8 @@ namespace Norvilia.Models
             _groupModel = groupModel;
             _mainPageTreeModel = mainPageTreeModel;
             _searchCgiPasswordPollingModel = searchCgiPasswordPollingModel;
+            _settingNetworkGenListModel = settingNetworkGenListModel;
+            _exportModel = exportModel;
 
             // The property is tied to _disposables, so it is disposed when this model is disposed
             // through IDisposable.
@@ -156,7 +163,8 @@ namespace Norvilia.Models
         /// <summary>
         /// Stops every page's polling first, so no earlier poll keeps running or writes into a list
         /// after the selection changes. Loading then follows CurrentPage, so set CurrentPage before
-        /// calling this. The Search, Import, Export and SettingNetwork pages load nothing.
+        /// calling this. SettingNetwork and Export fill their lists from the config alone; Search and
+        /// Import load nothing.
         /// </summary>
         public void SelectedTree(Action callbackFinish = null)
         {
@@ -187,13 +195,13 @@ namespace Norvilia.Models
                 _settingNameGenListModel.ClearList();
                 _settingSystemGenListModel.ClearList();
                 _settingAudioGenListModel.ClearList();
+                _settingNetworkGenListModel.ClearList();
+                _exportModel.ClearList();
 
                 // On the empty path, the callback runs synchronously here. On the selected path it
                 // goes to the page's UpdateList instead, which decides when to call it.
                 if(null != callbackFinish)
                 {
-                    // On a selected Search, Import, Export or SettingNetwork page, the callback is
-                    // never invoked, because no case hands it on.
                     callbackFinish();
                 }
             }
@@ -232,8 +240,16 @@ namespace Norvilia.Models
                         _settingAudioCgiInqModel.UpdateList(pathOne, pathTwo, pathThree, callbackFinish);
                         break;
                     case PageType.KPage_SettingNetwork:
+                        _settingNetworkGenListModel.GenList(pathOne, pathTwo, pathThree);
+                        if (null != callbackFinish) callbackFinish();
+                        break;
+                    case PageType.KPage_Export:
+                        _exportModel.GenList(pathOne, pathTwo, pathThree);
+                        if (null != callbackFinish) callbackFinish();
                         break;
                     default:
+                        // Search and Import have no list from the tree; they open at once.
+                        if (null != callbackFinish) callbackFinish();
                         break;
                 }
             }
@@ -324,8 +340,7 @@ namespace Norvilia.Models
         /// </summary>
         public void ClearList()
         {
-            // Pages with no list of their own, such as Search, Import, Export and SettingNetwork,
-            // fall through and do nothing.
+            // Pages with no list of their own, Search and Import, fall through and do nothing.
             switch (CurrentPage)
             {
                 case PageType.KPage_Monitor:
@@ -357,6 +372,10 @@ namespace Norvilia.Models
                     _settingAudioGenListModel.ClearList();
                     break;
                 case PageType.KPage_SettingNetwork:
+                    _settingNetworkGenListModel.ClearList();
+                    break;
+                case PageType.KPage_Export:
+                    _exportModel.ClearList();
                     break;
                 default:
                     break;

@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
+using System.Reactive;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 
@@ -24,11 +27,19 @@ namespace Norvilia.Models
         /// <summary>
         /// [コンストラクタ]
         /// </summary>
-        public ExportButtonEnableModel()
+        public ExportButtonEnableModel(ExportModel exportModel)
         {
             // This starts as false, so the Export button begins disabled. It is disposed through
             // _disposables, and Dispose is only reachable through an IDisposable reference.
             IsEnableButton = new ReactiveProperty<bool>().AddTo(_disposables);
+
+            // Enabled while at least one export row is selected, re-checked on every tick and
+            // whenever the rows are replaced.
+            var rows = exportModel.ExportData();
+            rows.ObserveElementObservableProperty(x => x.IsSelected).Select(_ => Unit.Default)
+                .Merge(rows.CollectionChangedAsObservable().Select(_ => Unit.Default))
+                .Subscribe(_ => IsEnableButton.Value = rows.Any(x => x.IsSelected.Value))
+                .AddTo(_disposables);
         }
         #endregion
         

@@ -28,6 +28,8 @@ namespace Norvilia
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
             containerRegistry.RegisterForNavigation<AsImportBlockFirst>();
+            containerRegistry.RegisterForNavigation<AsImportBlockSecond>();
+            containerRegistry.RegisterForNavigation<AsImportBlockThird>();
         }
     }
 }

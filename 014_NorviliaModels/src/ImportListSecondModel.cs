@@ -1,5 +1,9 @@
 using Reactive.Bindings;
 using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Norvilia.Services;
 
 namespace Norvilia.Models
 {
@@ -34,7 +38,8 @@ namespace Norvilia.Models
     }
 
     /// <summary>
-    /// Supplies the fixed sample rows for the second import step.
+    /// Holds the second import step's rows: fixed sample rows until a chosen file is read, then
+    /// that file's devices.
     /// </summary>
     public class ImportListSecondModel
     {
@@ -43,8 +48,17 @@ namespace Norvilia.Models
         /// callers that add or remove items change what every other caller sees.
         /// </summary>
         private readonly ReactiveCollection<ImportListSecondInfo> _importSecondData;
-        public ImportListSecondModel()
+        private readonly CommonPasswordModel _passwordModel;
+        private readonly MainPageMessageBoxModel _messageBoxModel;
+        private readonly string KMessage_NotConfigFile = "The file is not an exported configuration.";
+        /// <summary>
+        /// The device entries of the file read last, as it holds them.
+        /// </summary>
+        private List<AsJsonInfoSearch> _importEntries = new List<AsJsonInfoSearch>();
+        public ImportListSecondModel(CommonPasswordModel passwordModel, MainPageMessageBoxModel messageBoxModel)
         {
+            _passwordModel = passwordModel;
+            _messageBoxModel = messageBoxModel;
             // Twenty-seven rows. Only the first two start selected, and rows 1 to 4 each carry a
             // distinct status so each status display can be seen. Every row whose
             // Password.IsSelected is set to true will have its password blanked the first time
@@ -92,6 +106,60 @@ namespace Norvilia.Models
         public ReactiveCollection<ImportListSecondInfo> ImportListSecondData()
         {
             return _importSecondData;
+        }
+
+        /// <summary>
+        /// Reads a file in the config file's format (as Export writes it) and lists its devices,
+        /// all selected, with the device password decrypted by the current admin key ("" when it
+        /// does not decrypt). A file that is not such a config is refused with a message and leaves
+        /// the rows as they are.
+        /// </summary>
+        public bool ReadImportFile(string fileName)
+        {
+            AsJsonInfo info = null;
+            try
+            {
+                info = JsonConvert.DeserializeObject<AsJsonInfo>(File.ReadAllText(fileName));
+            }
+            catch (Exception)
+            {
+            }
+            if (info == null || info.Search == null ||
+                info.Search.Exists(d => d == null || d.MacAddress == null || d.Username == null || d.Cryptokey == null))
+            {
+                _messageBoxModel.Message.Value = KMessage_NotConfigFile;
+                _messageBoxModel.IsVisibleMessageBox.Value = true;
+                return false;
+            }
+
+            _importEntries = info.Search;
+            _passwordModel.GenKeyFromPassword(out byte[] aesKey, out byte[] aesIv);
+            _importSecondData.Clear();
+            foreach (var data in info.Search)
+            {
+                _importSecondData.Add(new ImportListSecondInfo(s =>
+                {
+                    s.IsSelected.Value = true;
+                    s.ModelName.Value = data.ModelName;
+                    s.IpAddress.Value = data.IpAddress;
+                    s.Password.IsSelected.Value = data.Cryptokey.SameAsAdmin == true;
+                    if (data.Cryptokey.SameAsAdmin != true)
+                    {
+                        s.Password.Password.Value = _passwordModel.Decrypt(data.Cryptokey.Cryptokey, aesKey, aesIv) ?? "";
+                    }
+                    s.Status.Value = "";
+                    s.Setup.Url.Value = "http://" + data.IpAddress + "/";
+                }));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The file's entry for a device, found by IP address as the rows carry it; null if none.
+        /// </summary>
+        public AsJsonInfoSearch ImportEntry(string ipAddress)
+        {
+            return _importEntries.Find(d => d.IpAddress == ipAddress);
         }
     }
 }

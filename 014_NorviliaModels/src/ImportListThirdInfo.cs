@@ -27,6 +27,10 @@ namespace Norvilia.Models
         public ReactiveProperty<string> Name { get; set; } = new ReactiveProperty<string>("");
         /// <summary>Description</summary>
         public ReactiveProperty<string> Description { get; set; } = new ReactiveProperty<string>("");
+        /// <summary>Status of the last Done: empty, or why the device refused</summary>
+        public ReactiveProperty<string> Status { get; set; } = new ReactiveProperty<string>("");
+        /// <summary>False once a setting of the last Done failed</summary>
+        public ReactiveProperty<bool> IsSuccess { get; set; } = new ReactiveProperty<bool>(false);
         /// <summary>
         /// The callback runs after every property initializer, including Flash, so it may subscribe
         /// to Flash; a null callback throws NullReferenceException.

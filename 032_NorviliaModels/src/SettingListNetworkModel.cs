@@ -1,5 +1,6 @@
 using System;
 using Reactive.Bindings;
+using Norvilia.Services;
 
 namespace Norvilia.Models
 {
@@ -579,6 +580,59 @@ namespace Norvilia.Models
         public ReactiveCollection<SettingListNetworkInfo> SettingListNetworkData()
         {
             return _settingNetworkData;
+        }
+    }
+
+    /// <summary>
+    /// Rebuilds the network list from the configuration entries whose three paths match, with the
+    /// address, mask and gateway as the program stored them; the page reads nothing from the
+    /// devices.
+    /// </summary>
+    public class SettingNetworkGenListModel
+    {
+        private readonly SettingListNetworkModel _settingNetworkModel;
+        private readonly CommonJsonModel         _jsonModel;
+
+        public SettingNetworkGenListModel
+        (
+            SettingListNetworkModel settingNetworkModel,
+            CommonJsonModel         jsonModel
+        )
+        {
+            _settingNetworkModel = settingNetworkModel;
+            _jsonModel           = jsonModel;
+        }
+
+        public void GenList(string pathOne, string pathTwo, string pathThree)
+        {
+            var settingNetworkData = _settingNetworkModel.SettingListNetworkData();
+            settingNetworkData.Clear();
+
+            var JsonInfo = _jsonModel.ReadConfigFile(null);
+            if (JsonInfo == null) return;
+
+            foreach (var data in JsonInfo.Search)
+            {
+                if (pathOne != data.PathOne)     continue;
+                if (pathTwo != data.PathTwo)     continue;
+                if (pathThree != data.PathThree) continue;
+                settingNetworkData.Add(new SettingListNetworkInfo(
+                    d =>
+                    {
+                        d.Name.Name.Value      = data.Name;
+                        d.Name.IpAddress.Value = data.IpAddress;
+                        d.Setup.Url.Value      = "http://" + data.IpAddress + "/";
+                        d.IpAddress.Value      = data.IpAddress;
+                        d.SubnetMask.Value     = data.SubnetMask;
+                        d.Gateway.Value        = data.Gateway;
+                    }
+                ));
+            }
+        }
+
+        public void ClearList()
+        {
+            _settingNetworkModel.SettingListNetworkData().Clear();
         }
     }
 }

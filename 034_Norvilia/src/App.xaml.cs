@@ -52,6 +52,7 @@ namespace Norvilia
             moduleCatalog.AddModule<AsMainPageModule>();
             moduleCatalog.AddModule<AsDialogBlockModule>();
             moduleCatalog.AddModule<AsCalibrationBlockModule>();
+            moduleCatalog.AddModule<AsExportBlockModule>();
             moduleCatalog.AddModule<AsFirmwareBlockModule>();
             moduleCatalog.AddModule<AsImportBlockModule>();
             moduleCatalog.AddModule<AsMessageBoxBlockModule>();

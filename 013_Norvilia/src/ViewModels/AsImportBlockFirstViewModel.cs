@@ -24,6 +24,9 @@ namespace Norvilia.ViewModels
         // メイン画面タイトルバーオブジェクト生成用
         private readonly MainPageTitlebarModel _titlebarModel;
 
+        // The second page's rows, filled from the chosen file
+        private readonly ImportListSecondModel _importListSecondModel;
+
         /// <summary>
         /// ツリー表示フラグプロパティ
         /// </summary>
@@ -67,8 +70,10 @@ namespace Norvilia.ViewModels
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        public AsImportBlockFirstViewModel(IRegionManager rm, MainPageTreeModel treeModel, MainPageTitlebarModel titlebarModel)
+        public AsImportBlockFirstViewModel(IRegionManager rm, MainPageTreeModel treeModel, MainPageTitlebarModel titlebarModel, ImportListSecondModel importListSecondModel)
         {
+            _importListSecondModel = importListSecondModel;
+
             // 「メイン画面中央ペインビュー」をインスタンスのメンバ変数にセットする
             _treeModel = treeModel;
 
@@ -117,9 +122,11 @@ namespace Norvilia.ViewModels
             NextClick = new ReactiveCommand().AddTo(_disposables);
             // Navigation goes to the region named "TabBlock" with the view name
             // "AsImportBlockSecond"; both strings must match the registrations exactly or
-            // navigation does nothing.
+            // navigation does nothing. A file that is not a config is refused with a message and
+            // the page stays.
             NextClick.Subscribe(() =>
             {
+                if (!_importListSecondModel.ReadImportFile(ImportFilePath.Value)) return;
                 // 次のビューへナビゲートする
                 _regionManager.RequestNavigate("TabBlock", "AsImportBlockSecond");
             });

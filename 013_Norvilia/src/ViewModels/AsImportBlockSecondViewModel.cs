@@ -29,16 +29,24 @@ namespace Norvilia.ViewModels
 
         public ReactiveProperty<bool> IsEnableImportButtonSecond { get; set; }
 
-        public AsImportBlockSecondViewModel(IRegionManager rm, ImportButtonSecondEnableModel importButtonSecondEnableModel)
+        private readonly ImportListThirdModel _importListThirdModel;
+
+        public AsImportBlockSecondViewModel(IRegionManager rm, ImportButtonSecondEnableModel importButtonSecondEnableModel, ImportListThirdModel importListThirdModel)
         {
             _regionManager = rm;
+            _importListThirdModel = importListThirdModel;
 
             CancelClick = new ReactiveCommand().AddTo(_disposables);
             // Both targets are views in the "TabBlock" region. Cancel goes back to the first step.
             CancelClick.Subscribe(() => _regionManager.RequestNavigate("TabBlock", "AsImportBlockFirst"));
 
             NextClick = new ReactiveCommand().AddTo(_disposables);
-            NextClick.Subscribe(() => _regionManager.RequestNavigate("TabBlock", "AsImportBlockThird"));
+            // The third step lists the rows selected here.
+            NextClick.Subscribe(() =>
+            {
+                _importListThirdModel.GenList();
+                _regionManager.RequestNavigate("TabBlock", "AsImportBlockThird");
+            });
 
 
             _importButtonSecondEnableModel = importButtonSecondEnableModel;

@@ -31,20 +31,46 @@ namespace Norvilia.ViewModels
 
         public ReactiveProperty<bool> IsEnableImportButtonThird { get; set; }
 
-        public AsImportBlockThirdViewModel(IRegionManager rm, ImportButtonThirdEnableModel importButtonThirdEnableModel)
+        private readonly ImportListThirdModel _importListThirdModel;
+        private readonly GroupGenTreeModel _groupGenTreeModel;
+
+        public ReactiveProperty<bool> IsFinishImport { get; set; }
+
+        public ReactiveCommand OnFinishImport { get; }
+
+        public AsImportBlockThirdViewModel(IRegionManager rm, ImportButtonThirdEnableModel importButtonThirdEnableModel,
+            ImportListThirdModel importListThirdModel, GroupGenTreeModel groupGenTreeModel)
         {
             _regionManager = rm;
+            _importListThirdModel = importListThirdModel;
+            _groupGenTreeModel = groupGenTreeModel;
 
             CancelClick = new ReactiveCommand().AddTo(_disposables);
-            // Cancel and Done both return to the first step in "TabBlock". Back goes to the second
-            // step.
+            // Cancel and a successful Done return to the first step in "TabBlock". Back goes to the
+            // second step.
             CancelClick.Subscribe(() => _regionManager.RequestNavigate("TabBlock", "AsImportBlockFirst"));
 
             BackClick = new ReactiveCommand().AddTo(_disposables);
             BackClick.Subscribe(() => _regionManager.RequestNavigate("TabBlock", "AsImportBlockSecond"));
 
             DoneClick = new ReactiveCommand().AddTo(_disposables);
-            DoneClick.Subscribe(() => _regionManager.RequestNavigate("TabBlock", "AsImportBlockFirst"));
+            // Done sets the selected devices; the rest follows in OnFinishImport once they answered.
+            DoneClick.Subscribe(() => _importListThirdModel.SetList());
+
+            IsFinishImport = _importListThirdModel.IsFinishImport
+                .ToReactivePropertyAsSynchronized(isFinish => isFinish.Value).AddTo(_disposables);
+            IsFinishImport.Value = false;
+            // When every selected device took its settings, they are merged into the config, the
+            // tree is rebuilt and the first step opens; otherwise the statuses stay shown.
+            OnFinishImport = new ReactiveCommand().AddTo(_disposables);
+            OnFinishImport.Subscribe(() =>
+            {
+                IsFinishImport.Value = false;
+                if (!_importListThirdModel.IsSuccess()) return;
+                _importListThirdModel.UpdateConfigFile();
+                _groupGenTreeModel.GenTree(null);
+                _regionManager.RequestNavigate("TabBlock", "AsImportBlockFirst");
+            });
 
 
             _importButtonThirdEnableModel = importButtonThirdEnableModel;

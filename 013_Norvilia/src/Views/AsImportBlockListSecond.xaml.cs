@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Norvilia.Views
+{
+    public partial class AsImportBlockListSecond : UserControl
+    {
+        public AsImportBlockListSecond()
+        {
+            InitializeComponent();
+        }
+    }
+}
