@@ -2,11 +2,12 @@ using Prism.Ioc;
 using Prism.Modularity;
 
 using Norvilia.ViewModels;
+using Norvilia.Views;
 
 namespace Norvilia {
     /// <summary>
-    /// Registers nothing in the container; the view model is resolved with its model dependencies
-    /// supplied from elsewhere.
+    /// Registers the monitor view for navigation; the view model is resolved with its model
+    /// dependencies supplied from elsewhere.
     /// </summary>
     public class AsMonitorBlockModule : IModule {
         // モジュール初期化
@@ -16,6 +17,7 @@ namespace Norvilia {
 
         // プレゼンテーション中にDI登録
         public void RegisterTypes(IContainerRegistry containerRegistry) {
+            containerRegistry.RegisterForNavigation<AsMonitorBlock>();
         }
     }
 }

@@ -1,11 +1,12 @@
 using Prism.Ioc;
 using Prism.Regions;
 using Prism.Modularity;
+using Norvilia.Views;
 
 namespace Norvilia
 {
     /// <summary>
-    /// Registers no types and does no setup on load, so everything this block's views use must be
+    /// Registers the settings screen and its four sub-pages for navigation; the models they use are
     /// resolvable elsewhere.
     /// </summary>
     public class AsSettingBlockModule : IModule
@@ -16,6 +17,11 @@ namespace Norvilia
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterForNavigation<AsSettingBlock>();
+            containerRegistry.RegisterForNavigation<AsSettingBlockName>();
+            containerRegistry.RegisterForNavigation<AsSettingBlockAudio>();
+            containerRegistry.RegisterForNavigation<AsSettingBlockNetwork>();
+            containerRegistry.RegisterForNavigation<AsSettingBlockSystem>();
         }
     }
 }

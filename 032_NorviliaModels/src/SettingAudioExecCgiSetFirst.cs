@@ -96,8 +96,11 @@ namespace Norvilia.Models
             AsJsonInfo jsonInfo = _jsonModel.ReadConfigFile(null);
             if (jsonInfo == null)
             {
-                // Returns without clearing _doing, so LocalWait keeps polling and SetList does not
-                // return.
+                // Nothing is sent; clearing _doing lets LocalWait, and so SetList, return.
+                lock (_lockDoing)
+                {
+                    _doing = false;
+                }
                 return;
             }
 

@@ -117,7 +117,6 @@ namespace Norvilia.Models
         private void SetListMain(string pathOne, string pathTwo, string pathThree)
         {
             SetListTask(pathOne, pathTwo, pathThree);
-            // If the config file cannot be read, _doing stays true and this wait never returns.
             LocalWait();
         }
 
@@ -132,6 +131,10 @@ namespace Norvilia.Models
             var json = _jsonModel.ReadConfigFile(null);
             if (json == null)
             {
+                lock (_lockDoing)
+                {
+                    _doing = false;
+                }
                 return;
             }
 

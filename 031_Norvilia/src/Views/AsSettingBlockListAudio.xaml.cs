@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Norvilia.Views
+{
+    public partial class AsSettingBlockListAudio : UserControl
+    {
+        public AsSettingBlockListAudio()
+        {
+            InitializeComponent();
+        }
+    }
+}
