@@ -1,11 +1,11 @@
+using Norvilia.Views;
 using Prism.Ioc;
 using Prism.Modularity;
 
 namespace Norvilia
 {
     /// <summary>
-    /// Both hooks are empty, so loading this module adds no registrations or views to the
-    /// container.
+    /// Registers the two calibration pages for navigation; it does no work on initialization.
     /// </summary>
     public class AsCalibrationBlockModule : IModule
     {
@@ -15,6 +15,8 @@ namespace Norvilia
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterForNavigation<AsCalibrationBlockFirst>();
+            containerRegistry.RegisterForNavigation<AsCalibrationBlockSecond>();
         }
     }
 }

@@ -183,12 +183,12 @@ namespace Norvilia.Models
             {
                 ExecSeqFire(ipAddress, user, pass, calibrationFirstInfo);
             }
-            // IsSuccessSeqFire is read even when the trigger step was skipped, so it holds
-            // whatever value was last written.
+            // A skipped trigger counts as failed: IsSuccessSeqFire may still hold the previous
+            // device's result.
             bool isSuccessFire;
             lock (LockIsSuccessSeqFire)
             {
-                isSuccessFire = IsSuccessSeqFire;
+                isSuccessFire = isSuccessStart && IsSuccessSeqFire;
             }
             if (isSuccessFire)
             {

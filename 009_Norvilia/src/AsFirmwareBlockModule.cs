@@ -1,4 +1,5 @@
 using System.Windows;
+using Norvilia.Views;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
@@ -9,8 +10,8 @@ namespace Norvilia
   public class AsFirmwareBlockModule : IModule
   {
     /// <summary>
-    /// Registers no types and runs nothing on initialization; the module only takes part in Prism
-    /// module loading.
+    /// Registers the left and right firmware blocks for navigation and runs nothing on
+    /// initialization.
     /// </summary>
     public void OnInitialized(IContainerProvider containerProvider)
     {
@@ -18,6 +19,8 @@ namespace Norvilia
 
     public void RegisterTypes(IContainerRegistry containerRegistry)
     {
+      containerRegistry.RegisterForNavigation<AsFirmLeftBlock>();
+      containerRegistry.RegisterForNavigation<AsFirmRightBlock>();
     }
   }
 }
