@@ -36,6 +36,8 @@ namespace Norvilia.Tests
 
         public virtual void Dispose()
         {
+            // Pollers left running would read the next test's config, which HOME points at.
+            Get<GroupSelectModel>().ClearTree();
             Environment.SetEnvironmentVariable("HOME", _home);
             Directory.Delete(Root, true);
         }
