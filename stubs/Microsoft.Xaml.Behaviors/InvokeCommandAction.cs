@@ -9,7 +9,7 @@ namespace Microsoft.Xaml.Behaviors
     /// is set, else with the trigger's parameter (the event args) if
     /// <see cref="PassEventArgsToCommand"/>, else with null.
     /// </summary>
-    public sealed class InvokeCommandAction : TriggerAction<DependencyObject>
+    public class InvokeCommandAction : TriggerAction<DependencyObject>
     {
         public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
             nameof(Command), typeof(ICommand), typeof(InvokeCommandAction), new PropertyMetadata(null));
