@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using Norvilia.Models;
-using Norvilia.Services;
 using Reactive.Bindings;
 using Xunit;
 
@@ -9,51 +7,6 @@ namespace Norvilia.Tests
 {
     public class CalibrationTests
     {
-        /// <summary>
-        /// Sets the admin password as the first run does, registers the devices the way the
-        /// search's completion writes them (default user, own password encrypted), selects their
-        /// location node in the tree and loads the page as a tab click does.
-        /// </summary>
-        internal static void Open(Devices env, GroupSelectModel.PageType page)
-        {
-            env.Get<LoginModel>().WriteConfigForLoginPageInit("Secret123");
-            var password = env.Get<CommonPasswordModel>();
-            password.SetCryptokey("Secret123");
-            password.GenKeyFromPassword(out byte[] key, out byte[] iv);
-            var search = new List<AsJsonInfoSearch>();
-            foreach (var d in env.Host.Devices)
-            {
-                search.Add(new AsJsonInfoSearch
-                {
-                    ModelName = d.Name, MacAddress = d.Mac, IpAddress = d.Ip, SubnetMask = d.Mask, Gateway = d.Gateway,
-                    Username = new AsJsonInfoSearchUsername { IsDefault = true, Username = "" },
-                    Cryptokey = new AsJsonInfoSearchCryptokey { SameAsAdmin = false, Cryptokey = password.Encrypt(d.Password, key, iv) },
-                    PathOne = d.Values["MicPath1"], PathTwo = d.Values["MicPath2"], PathThree = "", Name = d.Values["MicName"], Description = "",
-                });
-            }
-            var json = env.Get<CommonJsonModel>();
-            json.WriteConfigFile(json.ReadConfigFile(), new AsJsonInfo { Search = search });
-            env.Get<GroupGenTreeModel>().GenTreeMain(new GroupGenTreeModel.SelectPathInfo { pathOne = env[0].Values["MicPath1"], pathTwo = env[0].Values["MicPath2"] });
-            Select(env, page);
-        }
-
-        /// <summary>Reloads the selected node for a page and waits until its first inquiry is done.</summary>
-        internal static void Select(Devices env, GroupSelectModel.PageType page)
-        {
-            var select = env.Get<GroupSelectModel>();
-            select.CurrentPage = page;
-            bool done = false;
-            select.SelectedTree(() => done = true);
-            Devices.WaitFor(() => done);
-        }
-
-        /// <summary>Stops every page's polling, as selecting no node does.</summary>
-        internal static void Close(Devices env)
-        {
-            env.Get<GroupSelectModel>().Unselect();
-            env.Get<GroupSelectModel>().SelectedTree();
-        }
-
         /// <summary>Runs a step and waits for its flag, then clears it as the view model's On… command does.</summary>
         private static void Step(Action exec, ReactiveProperty<bool> finished)
         {
@@ -63,7 +16,7 @@ namespace Norvilia.Tests
         }
 
         /// <summary>The steps in the order AsCalBottomBlockFirstViewModel chains them from the Calibration button.</summary>
-        private static void Calibrate(Devices env, Action beforeSeq = null)
+        private static void Calibrate(Registered env, Action beforeSeq = null)
         {
             env.Get<GroupSelectModel>().GetPath(out bool selected, out string one, out string two, out string three);
             Assert.True(selected);
@@ -86,11 +39,11 @@ namespace Norvilia.Tests
         [Fact]
         public void CalibrationBringsTheDeviceToItsScoreAndLeavesItUnmuted()
         {
-            using (var env = new Devices(1))
+            using (var env = new Registered(1))
             {
                 // The stand-in scores 4 with a strong noise canceller once the gain is -12.
                 env[0].Values["Ch1NoiseCanceller"] = "high";
-                Open(env, GroupSelectModel.PageType.KPage_CalibrationFirst);
+                env.Open(GroupSelectModel.PageType.KPage_CalibrationFirst);
                 var row = env.Get<CalibrationListFirstModel>().CalibrationListFirstData()[0];
                 Assert.True(row.IsEnabled.Value);
                 row.IsSelected.Value = true;
@@ -102,16 +55,15 @@ namespace Norvilia.Tests
                 Assert.Equal("-12", env[0].Values["Ch1MicGain"]);
                 Assert.Equal("off", env[0].Values["Ch1MicMute"]);
                 Assert.Equal("off", env[0].Values["Ch1CalibrationMode"]);
-                Close(env);
             }
         }
 
         [Fact]
         public void ADeviceThatDoesNotAnswerStopsTheSequenceAndPollingRestarts()
         {
-            using (var env = new Devices(1))
+            using (var env = new Registered(1))
             {
-                Open(env, GroupSelectModel.PageType.KPage_CalibrationFirst);
+                env.Open(GroupSelectModel.PageType.KPage_CalibrationFirst);
                 var row = env.Get<CalibrationListFirstModel>().CalibrationListFirstData()[0];
                 row.IsSelected.Value = true;
                 env.Get<MainPageProcessingModel>().IsVisibleProcessing.Value = true;
@@ -127,17 +79,15 @@ namespace Norvilia.Tests
                 Assert.False(env.Get<MainPageProcessingModel>().IsVisibleProcessing.Value);
                 Assert.Equal("IP address is not accessible.", row.Status.Value);
                 Assert.Equal("Failed", row.ResultForPageTwo.Value);
-                Close(env);
             }
         }
 
         [Fact]
         public void ADeviceWhoseCalibrationCannotStartFailsInsteadOfShowingAnOldScore()
         {
-            using (var env = new Devices(2))
+            using (var env = new Registered(2))
             {
-                env[1].Values["MicPath2"] = env[0].Values["MicPath2"];
-                Open(env, GroupSelectModel.PageType.KPage_CalibrationFirst);
+                env.Open(GroupSelectModel.PageType.KPage_CalibrationFirst);
                 var rows = env.Get<CalibrationListFirstModel>().CalibrationListFirstData();
                 rows[0].IsSelected.Value = true;
                 rows[1].IsSelected.Value = true;
@@ -148,26 +98,24 @@ namespace Norvilia.Tests
                 Assert.Equal("Average (3)", rows[0].ResultForPageTwo.Value);
                 Assert.Equal("Failed", rows[1].ResultForPageTwo.Value);
                 Assert.Equal("Error response", rows[1].Status.Value);
-                Close(env);
             }
         }
 
         [Fact]
         public void SecondPageListsTheSelectedDeviceAndSetsAFineTunedGain()
         {
-            using (var env = new Devices(1))
+            using (var env = new Registered(1))
             {
                 env[0].Values["Ch1MicGain"] = "-12";
-                Open(env, GroupSelectModel.PageType.KPage_CalibrationFirst);
+                env.Open(GroupSelectModel.PageType.KPage_CalibrationFirst);
                 env.Get<CalibrationListFirstModel>().CalibrationListFirstData()[0].IsSelected.Value = true;
-                Select(env, GroupSelectModel.PageType.KPage_CalibrationSecond);
+                env.Open(GroupSelectModel.PageType.KPage_CalibrationSecond);
                 var row = Assert.Single(env.Get<CalibrationListSecondModel>().CalibrationListSecondData());
                 Assert.Equal(-12, row.GainSetting.Value);
 
                 env.Get<CalibrationSecondGainModel>().SetGain(row.Name.IpAddress.Value, env.Get<CommonPasswordModel>().Username(), env[0].Password, row.GainSetting.Value + 3);
 
                 Devices.WaitFor(() => env[0].Values["Ch1MicGain"] == "-9");
-                Close(env);
             }
         }
     }

@@ -12,11 +12,11 @@ namespace Norvilia.Tests
         /// A device on the Firmware page, selected, whose busy and away phases outlast the 1 s poll
         /// interval so that the polls see each of them.
         /// </summary>
-        private static FirmwareInfo Open(Devices env)
+        private static FirmwareInfo Open(Registered env)
         {
             env.Host.Options.UpdateBusyMs = 2000;
             env.Host.Options.UpdateMs = 2000;
-            CalibrationTests.Open(env, GroupSelectModel.PageType.KPage_Firmware);
+            env.Open(GroupSelectModel.PageType.KPage_Firmware);
             var row = env.Get<FirmwareModel>().FirmwareData()[0];
             Assert.Equal(FirmwareInfo.UpdateStateType.KState_Idle, row.StateType.Value);
             row.IsSelected.Value = true;
@@ -46,7 +46,7 @@ namespace Norvilia.Tests
         [Fact]
         public void UpdateFollowsTheDeviceThroughBusyAndRestartToSuccess()
         {
-            using (var env = new Devices(1))
+            using (var env = new Registered(1))
             {
                 var row = Open(env);
                 var seen = new List<FirmwareInfo.UpdateStateType>();
@@ -61,14 +61,13 @@ namespace Norvilia.Tests
                 Assert.Equal(FirmwareInfo.StateTypeInternal.KIntState_DstIdle, row.SrcIntStateType.Value);
                 Devices.WaitFor(() => row.Status.Value == "Success");
                 Assert.Equal("1.23", row.Version.Value);
-                CalibrationTests.Close(env);
             }
         }
 
         [Fact]
         public void ADeviceThatAnswersErrorEndsFailed()
         {
-            using (var env = new Devices(1))
+            using (var env = new Registered(1))
             {
                 var row = Open(env);
                 // The stand-in refuses an empty image: busy, then UpdateState error.
@@ -80,7 +79,6 @@ namespace Norvilia.Tests
                 Assert.Equal(FirmwareInfo.UpdateStateType.KState_Error, row.StateType.Value);
                 Assert.Equal(FirmwareInfo.StateTypeInternal.KIntState_DstError, row.SrcIntStateType.Value);
                 Devices.WaitFor(() => row.Status.Value == "Failed");
-                CalibrationTests.Close(env);
             }
         }
     }

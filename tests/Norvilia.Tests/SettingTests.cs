@@ -10,57 +10,6 @@ using Xunit;
 
 namespace Norvilia.Tests
 {
-    /// <summary>
-    /// Devices registered in the config the way the search's saver stores them (default user, the
-    /// device password encrypted with the admin key), all at Office/Room01, with that tree node
-    /// selected. Dispose stops the pages' polling before the devices go.
-    /// </summary>
-    internal class Registered : Devices
-    {
-        public const string Admin = "Secret123";
-
-        public Registered(int count, params string[] storedPasswords) : base(count)
-        {
-            Get<LoginModel>().WriteConfigForLoginPageInit(Admin);
-            var key = Get<CommonPasswordModel>();
-            key.SetCryptokey(Admin);
-            key.GenKeyFromPassword(out byte[] aesKey, out byte[] aesIv);
-            var search = new List<AsJsonInfoSearch>();
-            for (int i = 0; i < count; i++)
-            {
-                this[i].Values["MicPath2"] = "Room01";
-                search.Add(new AsJsonInfoSearch
-                {
-                    ModelName = this[i].Values["ModelName"], MacAddress = this[i].Mac, IpAddress = this[i].Ip,
-                    SubnetMask = "255.255.255.0", Gateway = "127.0.0.1",
-                    Username = new AsJsonInfoSearchUsername { IsDefault = true, Username = "" },
-                    Cryptokey = new AsJsonInfoSearchCryptokey { SameAsAdmin = false, Cryptokey = key.Encrypt(i < storedPasswords.Length ? storedPasswords[i] : this[i].Password, aesKey, aesIv) },
-                    PathOne = "Office", PathTwo = "Room01", PathThree = "", Name = "Stored" + i, Description = "",
-                });
-            }
-            var json = Get<CommonJsonModel>();
-            json.WriteConfigFile(json.ReadConfigFile(), new AsJsonInfo { Search = search });
-            Get<GroupGenTreeModel>().GenTreeMain();
-            Get<GroupDefaultSelectModel>().Select();
-        }
-
-        /// <summary>Opens a page the way the tabs do: set the page, select the tree node, wait for its callback.</summary>
-        public void Open(GroupSelectModel.PageType page)
-        {
-            var select = Get<GroupSelectModel>();
-            select.CurrentPage = page;
-            var done = new ManualResetEventSlim();
-            select.SelectedTree(done.Set);
-            Assert.True(done.Wait(10000));
-        }
-
-        public override void Dispose()
-        {
-            Get<GroupSelectModel>().ClearTree();
-            base.Dispose();
-        }
-    }
-
     public class SettingTests
     {
         [Fact]
