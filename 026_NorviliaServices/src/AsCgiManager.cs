@@ -66,6 +66,9 @@ namespace Norvilia.Services
                         using (var request = makeRequest())
                         using (var cts = new CancellationTokenSource(timeout))
                         {
+                            // A fresh connection per request: a pooled one may belong to a device
+                            // that has since rebooted or moved, and would fail the request.
+                            request.Headers.ConnectionClose = true;
                             if (_user != null)
                             {
                                 var token = Convert.ToBase64String(Encoding.UTF8.GetBytes(_user + ":" + (_pass ?? "")));
