@@ -68,7 +68,8 @@ namespace Norvilia.Tests
                 var cgi = env.Get<SearchCgiThirdListModel>();
 
                 cgi.GetList();
-                Devices.WaitFor(() => third.All(t => t.Description.Value != ""));
+                // MicPath2 is the last non-empty field the reply copies in
+                Devices.WaitFor(() => third.All(t => t.PathTwo.Value != ""));
                 for (var i = 0; i < 2; i++)
                 {
                     Assert.Equal(env[i].Values["MicName"], third[i].Name.Value);
