@@ -13,8 +13,9 @@ namespace Norvilia.Services
 {
     /// <summary>
     /// CGI通信の共通部分
-    /// Every call returns at once; its callback runs once on a worker thread. A timeout, a refused
-    /// connection or an unusable address reaches the callback as RequestTimeout.
+    /// Every call returns at once; its callback runs once on a worker thread. The requests of one
+    /// instance go out one after another, each callback finishing before the next is sent. A
+    /// timeout, a refused connection or an unusable address reaches the callback as RequestTimeout.
     /// </summary>
     public abstract class AsCgiManager
     {
@@ -25,6 +26,8 @@ namespace Norvilia.Services
         private readonly bool _isPolling;
         private string _user;
         private string _pass;
+        private Task _queue = Task.CompletedTask;
+        private readonly object _lockQueue = new object();
 
         protected AsCgiManager(string ipAddress, string user, string pass, bool isPolling)
         {
@@ -55,40 +58,47 @@ namespace Norvilia.Services
         protected void Send(Func<HttpRequestMessage> makeRequest, int timeout, Action<int, string> logSnd, Action<int, HttpStatusCode, string> onReply)
         {
             var cnt = Interlocked.Increment(ref _count);
-            Task.Run(async () =>
+            var user = _user;
+            var pass = _pass;
+            lock (_lockQueue)
             {
-                var statusCode = HttpStatusCode.RequestTimeout;
-                string body = "";
-                for (var tries = _isPolling ? 2 : 1; tries > 0 && statusCode == HttpStatusCode.RequestTimeout; tries--)
+                _queue = _queue.ContinueWith(_ => Exchange(cnt, user, pass, makeRequest, timeout, logSnd, onReply), TaskScheduler.Default).Unwrap();
+            }
+        }
+
+        private async Task Exchange(int cnt, string user, string pass, Func<HttpRequestMessage> makeRequest, int timeout, Action<int, string> logSnd, Action<int, HttpStatusCode, string> onReply)
+        {
+            var statusCode = HttpStatusCode.RequestTimeout;
+            string body = "";
+            for (var tries = _isPolling ? 2 : 1; tries > 0 && statusCode == HttpStatusCode.RequestTimeout; tries--)
+            {
+                try
                 {
-                    try
+                    using (var request = makeRequest())
+                    using (var cts = new CancellationTokenSource(timeout))
                     {
-                        using (var request = makeRequest())
-                        using (var cts = new CancellationTokenSource(timeout))
+                        // A fresh connection per request: a pooled one may belong to a device
+                        // that has since rebooted or moved, and would fail the request.
+                        request.Headers.ConnectionClose = true;
+                        if (user != null)
                         {
-                            // A fresh connection per request: a pooled one may belong to a device
-                            // that has since rebooted or moved, and would fail the request.
-                            request.Headers.ConnectionClose = true;
-                            if (_user != null)
-                            {
-                                var token = Convert.ToBase64String(Encoding.UTF8.GetBytes(_user + ":" + (_pass ?? "")));
-                                request.Headers.Authorization = new AuthenticationHeaderValue("Basic", token);
-                            }
-                            logSnd(cnt, request.RequestUri.ToString());
-                            using (var response = await Client.SendAsync(request, cts.Token))
-                            {
-                                body = await response.Content.ReadAsStringAsync(cts.Token);
-                                statusCode = response.StatusCode;
-                            }
+                            var token = Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + (pass ?? "")));
+                            request.Headers.Authorization = new AuthenticationHeaderValue("Basic", token);
+                        }
+                        logSnd(cnt, request.RequestUri.ToString());
+                        using (var response = await Client.SendAsync(request, cts.Token))
+                        {
+                            body = await response.Content.ReadAsStringAsync(cts.Token);
+                            statusCode = response.StatusCode;
                         }
                     }
-                    catch (Exception)
-                    {
-                        statusCode = HttpStatusCode.RequestTimeout;
-                    }
                 }
-                onReply(cnt, statusCode, body);
-            });
+                catch (Exception)
+                {
+                    statusCode = HttpStatusCode.RequestTimeout;
+                }
+            }
+            onReply(cnt, statusCode, body);
         }
     }
 

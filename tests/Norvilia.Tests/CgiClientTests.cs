@@ -94,5 +94,30 @@ namespace Norvilia.Tests
             Thread.Sleep(700);
             Assert.Equal(1, calls);
         }
-    }
+            [Fact]
+        public void OneSendersRepliesArriveOneAtATimeInOrder()
+        {
+            using (var env = new Devices(1))
+            {
+                var set = new AsCgiManagerSet(env[0].Ip, 3000, env[0].User, env[0].Password);
+                var order = new ConcurrentQueue<int>();
+                int inside = 0, overlaps = 0;
+                for (int i = 0; i < 6; i++)
+                {
+                    var n = i;
+                    set.Set("MicName", "N" + n, s =>
+                    {
+                        if (Interlocked.Increment(ref inside) > 1) Interlocked.Increment(ref overlaps);
+                        Thread.Sleep(50);
+                        order.Enqueue(n);
+                        Interlocked.Decrement(ref inside);
+                    });
+                }
+                Devices.WaitFor(() => order.Count == 6);
+                Assert.Equal(0, overlaps);
+                Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, order);
+                Assert.Equal("N5", env[0].Values["MicName"]);
+            }
+        }
+}
 }
