@@ -125,10 +125,10 @@ namespace Norvilia.ViewModels
             IsVisibleProcessing.Value = true;
 
             _groupSelectModel.GetPath(out bool result, out string urlBase, out string userId, out string userPassword);
-            // Without a valid path no request is sent, and the indicator stays visible because
-            // nothing later clears it.
+            // Without a valid path no request is sent, so the indicator is cleared here.
             if (result == false)
             {
+                IsVisibleProcessing.Value = false;
                 return;
             }
 

@@ -85,10 +85,14 @@ namespace Norvilia.ViewModels
             IsWaiting.Value = false;
             IsVisibleProcessing.Value = true;
 
-            // When the selected group has no usable path the method returns after the overlay was
-            // already shown, so nothing in this method hides it on that path.
+            // When the selected group has no usable path no request is sent, so the overlay is
+            // hidden again.
             _groupSelectModel.GetPath(out bool isAvailable, out string remoteRor, out string remotePath, out string groupPath);
-            if (!isAvailable) return;
+            if (!isAvailable)
+            {
+                IsVisibleProcessing.Value = false;
+                return;
+            }
 
             _settingSystemExecCgiSet.SetList(remoteRor, remotePath, groupPath);
 

@@ -45,9 +45,9 @@ namespace Norvilia.Views
         {
             // Selected and Expanded bubble up through ancestor items, so only handle the item that
             // raised the event.
-            if (!(e.Source is TreeViewItem)) return;
+            if (sender != e.OriginalSource) return;
             // Each item's DataContext is a GroupInfo from Root; any other type throws here.
-            var selected = (GroupInfo)((TreeViewItem)e.Source).DataContext;
+            var selected = (GroupInfo)((TreeViewItem)sender).DataContext;
             _selected?.Invoke(selected);
         }
         /// <summary>
@@ -59,8 +59,8 @@ namespace Norvilia.Views
         {
             // Same guard as for selection, so an ancestor item does not report a child's
             // expansion.
-            if (!(e.Source is TreeViewItem)) return;
-            var expanded = (GroupInfo)((TreeViewItem)e.Source).DataContext;
+            if (sender != e.OriginalSource) return;
+            var expanded = (GroupInfo)((TreeViewItem)sender).DataContext;
             _expanded?.Invoke(expanded);
         }
     }
