@@ -174,7 +174,7 @@ namespace Norvilia.Services
      *          "MasManager.config" => ConfigFilename()
      */
 
-    private string ConfigDir()
+    public string ConfigDir()
     {
       return Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "\\" + KConfigDirPart;
     }

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Net;
+using Norvilia.Services;
 
 
 namespace Norvilia
@@ -8,6 +11,16 @@ namespace Norvilia
     /// </summary>
     public static class AsLogCgi
     {
+        /// <summary>
+        /// Loads the log configuration shipped beside the program (log4net.config), which writes
+        /// "CGI" and "SCAN" each to its own file in the config file's folder. Called once at start.
+        /// </summary>
+        public static void Configure()
+        {
+            log4net.GlobalContext.Properties["ConfigDir"] = new AsJsonService(null).ConfigDir();
+            log4net.Config.XmlConfigurator.Configure(new FileInfo(Path.Combine(AppContext.BaseDirectory, "log4net.config")));
+        }
+
         /// <summary>
         /// lCgI/lCgOに対してリソースリークを防止するために使い捨てのメソッドを用意しました
         /// 

@@ -18,6 +18,12 @@ namespace Norvilia
     /// </summary>
     public partial class App : PrismApplication
     {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            AsLogCgi.Configure();
+            base.OnStartup(e);
+        }
+
         /// <summary>
         /// Prism calls this once at startup; Unity builds the window, and the ViewModelLocator
         /// attribute in its XAML wires MainWindowViewModel to it.

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Norvilia;
 using Norvilia.Services;
 using Xunit;
 
@@ -117,6 +119,32 @@ namespace Norvilia.Tests
                 Assert.Equal(0, overlaps);
                 Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, order);
                 Assert.Equal("N5", env[0].Values["MicName"]);
+            }
+        }
+        [Fact]
+        public void InquiryIsWrittenToTheCgiLogInTheConfigFolder()
+        {
+            using (var env = new Devices(1))
+            {
+                AsLogCgi.Configure();
+                try
+                {
+                    var done = new ManualResetEventSlim();
+                    new AsCgiManagerInq(env[0].Ip, 3000, env[0].User, env[0].Password).Inq("network", (s, d) => done.Set());
+                    Assert.True(done.Wait(5000));
+                    var path = Path.Combine(new AsJsonService(null).ConfigDir(), "Cgi.log");
+                    string log;
+                    using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    {
+                        log = reader.ReadToEnd();
+                    }
+                    Assert.Contains("http://" + env[0].Ip + "/cgi/inquiry/network", log);
+                    Assert.Contains("statusCode:OK responseData:{", log);
+                }
+                finally
+                {
+                    log4net.LogManager.ResetConfiguration();
+                }
             }
         }
 }
