@@ -18,6 +18,7 @@ namespace Norvilia.Models
         private readonly ImportListSecondModel _importListSecondModel;
         private readonly CommonJsonModel _jsonModel;
         private readonly CommonPasswordModel _passwordModel;
+        private readonly SearchCompletionJsonModel _completionModel;
 
         private const int KTimeout = 1000;
         /// <summary>
@@ -37,8 +38,10 @@ namespace Norvilia.Models
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        public ImportListThirdModel(ImportListSecondModel importListSecondModel, CommonJsonModel jsonModel, CommonPasswordModel passwordModel)
+        public ImportListThirdModel(ImportListSecondModel importListSecondModel, CommonJsonModel jsonModel, CommonPasswordModel passwordModel,
+            SearchCompletionJsonModel completionModel)
         {
+            _completionModel = completionModel;
             _importListSecondModel = importListSecondModel;
             _jsonModel = jsonModel;
             _passwordModel = passwordModel;
@@ -385,14 +388,18 @@ namespace Norvilia.Models
         /// <summary>
         /// Done: sets name, description and the three paths on every selected device, as the
         /// search's third step does, with the username from the file and the password from the
-        /// second page. IsFinishImport rises after the last answer.
+        /// second page. A row the search's rules refuse gets their reason as its status and is not
+        /// sent. IsFinishImport rises after the last answer.
         /// </summary>
         public void SetList()
         {
             var selected = new List<ImportListThirdInfo>();
             foreach (var third in _importThirdData)
             {
-                if (third.IsSelected.Value) selected.Add(third);
+                if (!third.IsSelected.Value) continue;
+                third.Status.Value = _completionModel.InvalidReason(third.PathOne.Value, third.PathTwo.Value, third.PathThree.Value, third.Name.Value, third.Description.Value);
+                third.IsSuccess.Value = third.Status.Value.Length == 0;
+                if (third.IsSuccess.Value) selected.Add(third);
             }
             lock (_lockFinishImport)
             {
@@ -406,8 +413,6 @@ namespace Norvilia.Models
 
             foreach (var third in selected)
             {
-                third.IsSuccess.Value = true;
-                third.Status.Value = "";
                 var ipAddress = third.IpAddress.Value;
                 var cgiSet = new AsCgiManagerSet(ipAddress, KTimeout, Username(ipAddress), Password(ipAddress));
                 TrySet(cgiSet, "MicName", third.Name.Value, third);

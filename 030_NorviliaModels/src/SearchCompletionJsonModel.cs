@@ -79,25 +79,8 @@ namespace Norvilia.Models
 				if (!third.IsSelected.Value){
 					continue;
 				}
-				bool isOK = true;
-				string invalidReason = "";
-				if (isOK && third.PathOne.Value.Length == 0){
-					isOK = false;
-					invalidReason = KMessage_EmptyPathOne;
-				}
-				// Path 3 may be set only when Path 2 is also set. Both empty passes.
-				if (isOK && third.PathTwo.Value.Length == 0 && third.PathThree.Value.Length > 0){
-					isOK = false;
-					invalidReason = KMessage_InputTwoOrEraseThree;
-				}
-				if (isOK && third.Name.Value.Length == 0){
-					isOK = false;
-					invalidReason = KMessage_EmptyName;
-				}
-				if (isOK && !ValidationCheckRow(third)){
-					isOK = false;
-					invalidReason = KMessage_ValidationFail;
-				}
+				string invalidReason = InvalidReason(third.PathOne.Value, third.PathTwo.Value, third.PathThree.Value, third.Name.Value, third.Description.Value);
+				bool isOK = invalidReason.Length == 0;
 				if (!isOK && third.IsSuccess.Value){
 					third.IsSuccess.Value = false;
 					third.Status.Value = invalidReason;
@@ -105,17 +88,45 @@ namespace Norvilia.Models
 			}
 		}
 
-		private bool ValidationCheckRow(SearchListThirdInfo third)
+		/// <summary>
+		/// Why a row's paths, name and description are refused, or "" when they pass. The search's
+		/// and the import's third steps check their rows with it.
+		/// </summary>
+		public string InvalidReason(string pathOne, string pathTwo, string pathThree, string name, string description)
 		{
-			if (!ValidationCheck_GreaterEqual_4(third.PathOne.Value))
+			bool isOK = true;
+			string invalidReason = "";
+			if (isOK && pathOne.Length == 0){
+				isOK = false;
+				invalidReason = KMessage_EmptyPathOne;
+			}
+			// Path 3 may be set only when Path 2 is also set. Both empty passes.
+			if (isOK && pathTwo.Length == 0 && pathThree.Length > 0){
+				isOK = false;
+				invalidReason = KMessage_InputTwoOrEraseThree;
+			}
+			if (isOK && name.Length == 0){
+				isOK = false;
+				invalidReason = KMessage_EmptyName;
+			}
+			if (isOK && !ValidationCheckRow(pathOne, pathTwo, pathThree, name, description)){
+				isOK = false;
+				invalidReason = KMessage_ValidationFail;
+			}
+			return invalidReason;
+		}
+
+		private bool ValidationCheckRow(string pathOne, string pathTwo, string pathThree, string name, string description)
+		{
+			if (!ValidationCheck_GreaterEqual_4(pathOne))
 				return false;
-			if (!ValidationCheck_GreaterEqual_0(third.PathTwo.Value))
+			if (!ValidationCheck_GreaterEqual_0(pathTwo))
 				return false;
-			if (!ValidationCheck_GreaterEqual_0(third.PathThree.Value))
+			if (!ValidationCheck_GreaterEqual_0(pathThree))
 				return false;
-			if (!ValidationCheck_GreaterEqual_4(third.Name.Value))
+			if (!ValidationCheck_GreaterEqual_4(name))
 				return false;
-			if (!ValidationCheck_GreaterEqual_0(third.Description.Value))
+			if (!ValidationCheck_GreaterEqual_0(description))
 				return false;
 			return true;
 		}

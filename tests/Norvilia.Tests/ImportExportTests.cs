@@ -110,11 +110,76 @@ namespace Norvilia.Tests
                 Assert.True(third.IsSuccess());
                 third.UpdateConfigFile();
                 env.Get<GroupGenTreeModel>().GenTree(null);
+                env.Get<GroupDefaultSelectModel>().Select();
 
                 Assert.Equal(before, JsonConvert.SerializeObject(json.ReadConfigFile().Search));
                 Assert.Equal(new[] { "MIC-01", "MIC-02" }, new[] { env[0].Values["MicName"], env[1].Values["MicName"] });
                 Assert.Equal(new[] { "Desk0", "Office" }, new[] { env[0].Values["MicDescription"], env[1].Values["MicPath1"] });
                 Assert.Equal("Office", env.Get<GroupModel>().Root().Single().Name.Value);
+                Assert.Equal("Office", env.Get<GroupSelectModel>().CurrentGroupInfo.Value.Name.Value);
+            }
+        }
+
+        /// <summary>An exported file of the stand-in devices, then an empty config under another admin password.</summary>
+        private static void ExportThenNewAdmin(Devices env, int count)
+        {
+            ConfigureDevices(env, count);
+            var file = Path.Combine(env.Root, "export.json");
+            File.Copy(env.ConfigPath, file);
+            env.Get<LoginModel>().WriteConfigForLoginPageInit("Other456");
+            env.Get<CommonPasswordModel>().SetCryptokey("Other456");
+            Assert.True(env.Get<ImportListSecondModel>().ReadImportFile(file));
+            env.Get<ImportListThirdModel>().GenList();
+        }
+
+        private static void Done(ImportListThirdModel third)
+        {
+            third.IsFinishImport.Value = false;
+            third.SetList();
+            Devices.WaitFor(() => third.IsFinishImport.Value);
+        }
+
+        [Fact]
+        public void AFileExportedUnderAnotherAdminPasswordImportsOnceThePasswordIsTyped()
+        {
+            using (var env = new Devices(1))
+            {
+                ExportThenNewAdmin(env, 1);
+                var row = env.Get<ImportListSecondModel>().ImportListSecondData().Single();
+                Assert.Equal("", row.Password.Password.Value);
+                var third = env.Get<ImportListThirdModel>();
+                Done(third);
+                Assert.False(third.IsSuccess());
+                Assert.Equal("Error response", third.ImportListThirdData()[0].Status.Value);
+
+                row.Password.Password.Value = env[0].Password;
+                Done(third);
+                Assert.True(third.IsSuccess());
+                third.UpdateConfigFile();
+                var password = env.Get<CommonPasswordModel>();
+                password.GenKeyFromPassword(out byte[] key, out byte[] iv);
+                var saved = env.Get<CommonJsonModel>().ReadConfigFile().Search.Single();
+                Assert.Equal(env[0].Password, password.Decrypt(saved.Cryptokey.Cryptokey, key, iv));
+            }
+        }
+
+        [Fact]
+        public void AnInvalidRowIsRefusedAndNothingIsWritten()
+        {
+            using (var env = new Devices(1))
+            {
+                ExportThenNewAdmin(env, 1);
+                env.Get<ImportListSecondModel>().ImportListSecondData()[0].Password.Password.Value = env[0].Password;
+                var third = env.Get<ImportListThirdModel>();
+                var row = third.ImportListThirdData().Single();
+                row.PathOne.Value = "";
+                row.Name.Value = "Back row";
+                Done(third);
+                Assert.False(third.IsSuccess());
+                Assert.Equal("Path 1 is empty.", row.Status.Value);
+                Assert.Equal("MIC-01", env[0].Values["MicName"]);
+                Assert.Equal("Office", env[0].Values["MicPath1"]);
+                Assert.Empty(env.Get<CommonJsonModel>().ReadConfigFile().Search);
             }
         }
 

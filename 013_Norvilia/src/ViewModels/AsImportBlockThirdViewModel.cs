@@ -33,14 +33,16 @@ namespace Norvilia.ViewModels
 
         private readonly ImportListThirdModel _importListThirdModel;
         private readonly GroupGenTreeModel _groupGenTreeModel;
+        private readonly GroupDefaultSelectModel _groupDefaultSelectModel;
 
         public ReactiveProperty<bool> IsFinishImport { get; set; }
 
         public ReactiveCommand OnFinishImport { get; }
 
         public AsImportBlockThirdViewModel(IRegionManager rm, ImportButtonThirdEnableModel importButtonThirdEnableModel,
-            ImportListThirdModel importListThirdModel, GroupGenTreeModel groupGenTreeModel)
+            ImportListThirdModel importListThirdModel, GroupGenTreeModel groupGenTreeModel, GroupDefaultSelectModel groupDefaultSelectModel)
         {
+            _groupDefaultSelectModel = groupDefaultSelectModel;
             _regionManager = rm;
             _importListThirdModel = importListThirdModel;
             _groupGenTreeModel = groupGenTreeModel;
@@ -61,7 +63,8 @@ namespace Norvilia.ViewModels
                 .ToReactivePropertyAsSynchronized(isFinish => isFinish.Value).AddTo(_disposables);
             IsFinishImport.Value = false;
             // When every selected device took its settings, they are merged into the config, the
-            // tree is rebuilt and the first step opens; otherwise the statuses stay shown.
+            // tree is rebuilt with a node selected, as the search's Done does, and the first step
+            // opens; otherwise the statuses stay shown.
             OnFinishImport = new ReactiveCommand().AddTo(_disposables);
             OnFinishImport.Subscribe(() =>
             {
@@ -69,6 +72,7 @@ namespace Norvilia.ViewModels
                 if (!_importListThirdModel.IsSuccess()) return;
                 _importListThirdModel.UpdateConfigFile();
                 _groupGenTreeModel.GenTree(null);
+                _groupDefaultSelectModel.Select();
                 _regionManager.RequestNavigate("TabBlock", "AsImportBlockFirst");
             });
 
