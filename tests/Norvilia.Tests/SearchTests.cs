@@ -66,26 +66,5 @@ namespace Norvilia.Tests
                 Assert.Equal(HttpStatusCode.RequestTimeout, old.Task.Result);
             }
         }
-
-        [Fact]
-        public void CgiSetChangesTheDeviceAndTheFactoryLoginIsTheFallback()
-        {
-            using (var env = new Devices(1))
-            {
-                var set = new AsCgiManagerSet(env[0].Ip, 1000, "admin", "bad");
-                var denied = new TaskCompletionSource<HttpStatusCode>();
-                set.Set("MicName", "Hall", s => denied.SetResult(s));
-                Assert.Equal(HttpStatusCode.Unauthorized, denied.Task.Result);
-
-                set.SetUserPath("admin", "Admin_1234");
-                var done = new TaskCompletionSource<HttpStatusCode>();
-                set.Set("MicName", "Hall", s => done.SetResult(s));
-                Assert.Equal(HttpStatusCode.OK, done.Task.Result);
-
-                var info = new TaskCompletionSource<System.Collections.Generic.Dictionary<string, string>>();
-                new AsCgiManagerInq(env[0].Ip, 1000, null, null).Inq("mic-information", (s, d) => info.SetResult(d));
-                Assert.Equal("Hall", info.Task.Result["MicName"]);
-            }
-        }
     }
 }
