@@ -136,9 +136,13 @@ namespace Norvilia.ViewModels
             _groupSelectModel.GetPath(out ret, out strNtAdr, out strNtLog, out strNtPass);
 
             // If no path is available the chain never starts, and the processing overlay shown
-            // above stays visible.
+            // above is hidden again.
             if (!ret)
             {
+                if (IsVisibleProcessing != null)
+                {
+                    IsVisibleProcessing.Value = false;
+                }
                 return;
             }
 
