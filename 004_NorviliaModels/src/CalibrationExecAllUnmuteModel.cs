@@ -73,7 +73,8 @@ namespace Norvilia.Models
                 _countFinishAll = countTrue;
                 if (countTrue == 0)
                 {
-                    // With no selected rows the finish flag is never set to true here.
+                    // With no selected rows there is nothing to wait for, so the finish flag is set now.
+                    IsFinishExecAllUnmute.Value = true;
                     return;
                 }
 
