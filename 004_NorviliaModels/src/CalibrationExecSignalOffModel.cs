@@ -111,6 +111,22 @@ namespace Norvilia.Models
                 }
                 _cgiSet = new AsCgiManagerSet[cgiCnt];
 
+                // Only selected rows paired with a matching entry get a request, so only they are
+                // counted.
+                _countFinishAll = 0;
+                for (var i = 0; i < cgiCnt; i++)
+                {
+                    if (calibrationFirstInfoAry[i].IsSelected.Value == true)
+                    {
+                        _countFinishAll += 1;
+                    }
+                }
+                if (_countFinishAll == 0)
+                {
+                    IsFinishExecSignalOff.Value = true;
+                    return;
+                }
+
                 cgiCnt = 0;
                 foreach (var path in jsonInfo.Search)
                 {
