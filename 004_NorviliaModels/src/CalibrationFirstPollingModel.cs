@@ -43,6 +43,7 @@ namespace Norvilia.Models
         {
             // ポーリング制御で共有しているデータにアクセス探作をしないように、
             // ポーリング終了を待ってから必要なパラメータを引数にセットする。
+            _pollingManager.Finish();
             Wait();
 
             _cgiInq = null;
@@ -93,6 +94,10 @@ namespace Norvilia.Models
         {
             Wait();
             if (_calibrationFirstModel.CalibrationListFirstData().Count == 0)
+            {
+                return;
+            }
+            if (!(param is Param))
             {
                 return;
             }
@@ -150,18 +155,6 @@ namespace Norvilia.Models
             CalibrationListFirstInfo[] info = new CalibrationListFirstInfo[calList.Count];
             calList.CopyTo(info, 0);
 
-            lock (_lockCountFinishAll)
-            {
-                // Set before any request is sent. Otherwise an early reply could reach 0 and end
-                // the cycle too soon.
-                _countFinishAll = calList.Count;
-            }
-
-            if (calList.Count == 0)
-            {
-                return;
-            }
-
             // CGI 問い合わせの対象数
             int cgiInqNum = 0;
             // Counts the config entries for this path. This count sizes both CGI arrays.
@@ -171,6 +164,20 @@ namespace Norvilia.Models
                 {
                     cgiInqNum++;
                 }
+            }
+
+            // Only rows paired with a matching entry get requests, so only they are counted.
+            int rowNum = Math.Min(info.Length, cgiInqNum);
+            lock (_lockCountFinishAll)
+            {
+                // Set before any request is sent. Otherwise an early reply could reach 0 and end
+                // the cycle too soon.
+                _countFinishAll = rowNum;
+            }
+            if (rowNum == 0)
+            {
+                FinishAll();
+                return;
             }
 
             // CGI 問い合わせの対象数分 CGI クラスを用意する
@@ -202,6 +209,11 @@ namespace Norvilia.Models
                 if (pathOne != rec.PathOne || pathTwo != rec.PathTwo || pathThree != rec.PathThree)
                 {
                     continue;
+                }
+
+                if (cgiIdx >= info.Length)
+                {
+                    break;
                 }
 
                 string ipAddress = rec.IpAddress;
