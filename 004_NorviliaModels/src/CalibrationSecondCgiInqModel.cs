@@ -112,6 +112,18 @@ namespace Norvilia.Models
                 }
             }
 
+            // Only matched rows are queried, so only they will count down.
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = cgiInfoCount;
+            }
+
+            if (cgiInfoCount == 0)
+            {
+                FinishAll();
+                return;
+            }
+
             _cgiInq = new AsCgiManagerInq[cgiInfoCount];
             for (int i = 0; i < cgiInfoCount; i++)
             {
