@@ -105,12 +105,17 @@ namespace Norvilia.Models
                 return;
             }
 
+            var tempParam = param as Param;
+            if (tempParam == null)
+            {
+                return;
+            }
+
             lock (_lockDoPolling)
             {
                 _doPolling = true;
             }
 
-            var tempParam = param as Param;
             ExecMain(tempParam.pathOne, tempParam.pathTwo, tempParam.pathThree, tempParam.readJsonInfo);
         }
 
