@@ -286,10 +286,10 @@ namespace Norvilia.Models
                 _countFinishAll = countTarget;
             }
 
-            // With no targets the loop ends at once. _doPolling then stays true, because FinishAll
-            // never runs, and later Wait calls block.
+            // With no targets no reply will arrive, so the cycle is finished here.
             if (countTarget == 0)
             {
+                FinishAll();
                 return;
             }
 
