@@ -132,14 +132,19 @@ namespace Norvilia.Models
                 return;
             }
 
+            // Param is the object given to SetParam; a null here, from a failed config read on
+            // first start, skips the round before _doPolling is set.
+            Param convParam = param as Param;
+            if (convParam == null)
+            {
+                return;
+            }
+
             lock (_lockDoPolling)
             {
                 _doPolling = true;
             }
 
-            // Param is the object given to SetParam; a null here, from a failed config read on
-            // first start, throws in the next line.
-            Param convParam = param as Param;
             ExecMain(convParam.pathOne, convParam.pathTwo, convParam.pathThree, convParam.readJsonInfo);
         }
 
