@@ -71,9 +71,9 @@ namespace Norvilia.Services
         return false;
       }
 
-      // String comparison, not numeric: "1.10" compares below "1.9". Throws if the file has no
-      // Version.
-      if (info.Version.CompareTo(AsJsonInfo.KVersion) > 0)
+      // String comparison, not numeric: "1.10" compares below "1.9". A missing Version compares
+      // as older.
+      if (string.Compare(info.Version, AsJsonInfo.KVersion) > 0)
       {
         File.Delete(config);
         return false;
