@@ -149,6 +149,7 @@ namespace Norvilia.Models
             // With an empty list no round is started and _doPolling stays false, so Wait() never
             // blocks on it.
             if (_monitorModel.MonitorData().Count == 0) { return; }
+            if (!(param is Param)) { return; }
 
             // Set before the round begins; cleared only by FinishAll, which the base class is
             // assumed to call once all rows finish.
