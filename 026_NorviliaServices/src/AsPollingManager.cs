@@ -6,7 +6,6 @@ namespace Norvilia.Services
 {
     public class AsPollingManager
     {
-        private bool _isDoFinish;
         private readonly object _lockIsDoFinish = new object();
         private readonly object _lockDoPolling = new object();
         private readonly Action<object> _callback;
@@ -14,6 +13,8 @@ namespace Norvilia.Services
         private bool _doPolling;
         private object _param;
         private int _interval = 1000;
+        private int _generation;
+        private int _finishedGeneration;
 
 
         /// <summary>
@@ -46,7 +47,7 @@ namespace Norvilia.Services
         /// </summary>
         public void Start()
         {
-            // Each Start call launches another loop, and all loops share one stop flag.
+            // Each Start call launches another loop; Finish stops every loop started before it.
             lock (_lockDoPolling)
             {
                 _doPolling = true;
@@ -79,13 +80,14 @@ namespace Norvilia.Services
         /// </summary>
         private void StartMain()
         {
+            int generation;
             lock (_lockIsDoFinish)
             {
-                _isDoFinish = false;
+                generation = ++_generation;
             }
             Task.Run(() =>
             {
-                Loop();
+                Loop(generation);
             });
         }
 
@@ -96,7 +98,7 @@ namespace Norvilia.Services
         {
             lock (_lockIsDoFinish)
             {
-                _isDoFinish = true;
+                _finishedGeneration = _generation;
             }
         }
 
@@ -104,14 +106,14 @@ namespace Norvilia.Services
         /// ループ
         /// フィニッシュを押さないと抜けません　
         /// </summary>
-        private void Loop()
+        private void Loop(int generation)
         {
             while (true)
             {
                 bool isDoFinish;
                 lock (_lockIsDoFinish)
                 {
-                    isDoFinish = _isDoFinish;
+                    isDoFinish = _finishedGeneration >= generation;
                 }
                 if(isDoFinish) break;
                 // The callback runs on a thread-pool thread, and the stop flag is only checked
