@@ -106,13 +106,15 @@ namespace Norvilia.ViewModels
             IsAllSelected = SearchListThirdData
                 .ObserveElementObservableProperty(x => x.IsSelected)
                 .Select(x => IsSelected_OneToAll())
-                .ToReactiveProperty(mode: ReactivePropertyMode.RaiseLatestValueOnSubscribe);
+                .ToReactiveProperty(mode: ReactivePropertyMode.RaiseLatestValueOnSubscribe)
+                .AddTo(_disposables);
 
             // Pushes the header state down to the rows. A null (mixed) state leaves the rows as
             // they are. Setting the rows fires the recompute above again, but every row then
             // matches, so it yields the same value and the cycle stops.
             IsAllSelected
-                .Subscribe(x => IsSelected_AllToOne(x));
+                .Subscribe(x => IsSelected_AllToOne(x))
+                .AddTo(_disposables);
         }
 
         /// <summary>
@@ -297,6 +299,7 @@ namespace Norvilia.ViewModels
             // The target must be this view model type, otherwise the cast throws
             // InvalidCastException.
             var vm = (AsSearchBlockListThirdViewModel)target;
+            ((IDisposable)vm).Dispose();
 
             // Nulling these members does not dispose them. Disposal happens only through
             // IDisposable.Dispose.
