@@ -99,8 +99,8 @@ namespace Norvilia.Models
 
         /// <summary>
         /// The counter is fully loaded before any request starts, so an early callback cannot drive
-        /// it to zero while devices are still being queued. With 3 selected successful rows the
-        /// target is 15 callbacks.
+        /// it to zero while devices are still being queued. With 3 selected successful rows that
+        /// have a matching second-list row the target is 15 callbacks.
         /// </summary>
         public void SetList()
         {
@@ -110,15 +110,24 @@ namespace Norvilia.Models
             lock (_lockFinishCgiThirdList)
             {
                 _finishCount = 0;
+                IsFinishCgiThirdList.Value = false;
             }
             foreach (var thirdInfo in thirdList)
             {
-                if (thirdInfo.IsSelected.Value && thirdInfo.IsSuccess.Value)
+                if (thirdInfo.IsSelected.Value && thirdInfo.IsSuccess.Value &&
+                    GetSecondInfo(secondList, thirdInfo.IpAddress.Value, out _))
                 {
                     lock (_lockFinishCgiThirdList)
                     {
                         _finishCount += KNumSetType;
                     }
+                }
+            }
+            lock (_lockFinishCgiThirdList)
+            {
+                if (_finishCount == 0)
+                {
+                    IsFinishCgiThirdList.Value = true;
                 }
             }
 
