@@ -93,6 +93,22 @@ namespace Norvilia.Models
                 }
             }
 
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = numListCgi;
+            }
+
+            if (numListCgi == 0)
+            {
+                //Callback
+                if (_callbackFinish != null)
+                {
+                    _callbackFinish();
+                }
+
+                return;
+            }
+
             //一時的なリストを生成
             _cgiInq = new AsCgiManagerInq[numListCgi];
 
