@@ -144,7 +144,11 @@ namespace Norvilia.Models
                 _countFinishAll = settingAudioInfoList.Count;
             }
 
-            if (settingAudioInfoList.Count == 0) return;
+            if (settingAudioInfoList.Count == 0)
+            {
+                FinishAll();
+                return;
+            }
 
             // Managers are built only on the first round after StartPolling and reused after that;
             // each slot is filled lazily in InitInq.
