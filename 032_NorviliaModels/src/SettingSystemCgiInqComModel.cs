@@ -195,7 +195,7 @@ namespace Norvilia.Models
 
         private void SetData_Network(Dictionary<string, string> dic, string macAddress, SettingListSystemInfo settingSystemInfo)
         {
-            string curMacAddress = null;
+            string curMacAddress = "";
             if (dic.ContainsKey("MacAddress"))
             {
                 curMacAddress = dic["MacAddress"];
