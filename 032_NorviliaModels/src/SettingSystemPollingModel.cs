@@ -56,8 +56,9 @@ namespace Norvilia.Models
         /// </summary>
         public void StartPolling(string pathOne, string pathTwo, string pathThree)
         {
-            // Clearing _cgiInq while a round is still using it would break that round, so the wait
-            // comes first.
+            // Clearing _cgiInq while a round is still using it would break that round, so the timer
+            // is stopped and the wait comes first.
+            _pollingManager.Finish();
             Wait();
             _cgiInq = null;
             SetParam(pathOne, pathTwo, pathThree);
