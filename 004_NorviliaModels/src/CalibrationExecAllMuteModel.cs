@@ -87,7 +87,8 @@ namespace Norvilia.Models
             // リストに要素がない場合はそのまま処理を抜ける
             if (selectCount == 0)
             {
-                // With nothing selected, IsFinishExecAllMute stays false.
+                // With nothing selected there is nothing to wait for, so the finish flag is set now.
+                IsFinishExecAllMute.Value = true;
                 return;
             }
 

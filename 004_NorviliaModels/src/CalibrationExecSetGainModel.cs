@@ -77,7 +77,8 @@ namespace Norvilia.Models
                 _countFinishAll = countTrue;
                 if (countTrue == 0)
                 {
-                    // With no selected rows the finish flag stays false.
+                    // With no selected rows there is nothing to wait for, so the finish flag is set now.
+                    IsFinishExecSetGain.Value = true;
                     return;
                 }
 

@@ -91,10 +91,11 @@ namespace Norvilia.Models
             lock (_lockCountFinishAll)
             {
                 _countFinishAll = cntCheck;
-                // With nothing selected the finish flag stays false, because no response will ever
-                // call DecCountAll.
+                // With nothing selected no response will ever call DecCountAll, so the finish flag
+                // is set now.
                 if (cntCheck == 0)
                 {
+                    IsFinishExecSignalOff.Value = true;
                     return;
                 }
 
