@@ -168,6 +168,7 @@ namespace Norvilia.Models
             // リストに要素がない場合はそのまま処理を抜ける
             if (collection.Count == 0)
             {
+                FinishAll();
                 return;
             }
 

@@ -207,6 +207,7 @@ namespace Norvilia.Models
 
             if (firmwareInfoCollection.Count == 0)
             {
+                FinishAll();
                 return;
             }
 

@@ -228,7 +228,7 @@ namespace Norvilia.Models
             // The counter starts at the row count and each FinishRow lowers it by one; at zero the
             // round is complete.
             lock (_lockCountFinishAll) { _countFinishAll = monitorList.Count; }
-            if (monitorList.Count == 0) { return; }
+            if (monitorList.Count == 0) { FinishAll(); return; }
 
             // CGI照会インスタンス
             if (_cgiInq == null)

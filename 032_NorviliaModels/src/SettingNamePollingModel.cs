@@ -150,6 +150,7 @@ namespace Norvilia.Models
 
             if (list.Count == 0)
             {
+                FinishAll();
                 return;
             }
 

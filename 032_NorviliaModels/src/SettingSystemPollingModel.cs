@@ -163,7 +163,11 @@ namespace Norvilia.Models
                 _countFinishAll = settingSystemData.Count;
             }
 
-            if (settingSystemData.Count == 0) return;
+            if (settingSystemData.Count == 0)
+            {
+                FinishAll();
+                return;
+            }
 
             // The slots are rebuilt only after StartPolling resets them, so later rounds reuse the
             // existing inquiry objects.
