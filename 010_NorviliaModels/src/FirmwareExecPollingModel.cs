@@ -203,6 +203,10 @@ namespace Norvilia.Models
             {
                 return;
             }
+            if (!(param is Param))
+            {
+                return;
+            }
 
             // The flag is set before requests are sent. FinishAll clears it, and this lets Wait
             // and FinishPolling block until the cycle ends.

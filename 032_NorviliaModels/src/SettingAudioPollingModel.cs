@@ -88,6 +88,7 @@ namespace Norvilia.Models
             // An empty list skips the round without setting _doPolling, so nothing waits on a
             // FinishAll that would never come.
             if (_settingAudioModel.SettingListAudioData().Count == 0) return;
+            if (!(param is Param)) return;
 
             // Set before the round starts and cleared in FinishAll; Wait spins on it in 100 ms
             // steps.

@@ -92,6 +92,10 @@ namespace Norvilia.Models
             {
                 return;
             }
+            if (!(param is Param))
+            {
+                return;
+            }
 
             lock(_lockDoPolling)
             {

@@ -100,6 +100,7 @@ namespace Norvilia.Models
             // With an empty list no FinishRow would ever run, so _doPolling is left unset to avoid
             // waiting forever.
             if (_settingSystemModel.SettingListSystemData().Count == 0) return;
+            if (!(param is Param)) return;
 
             lock (_lockDoPolling)
             {
