@@ -46,6 +46,7 @@ namespace Norvilia.Models
         {
             // Waits for any round in progress to end before resetting state, so a running round
             // does not use a cleared _cgiInq.
+            _pollingManager.Finish();
             Wait();
 
             // Exec呼び出しごとにAsCgiManagerInqのインスタンス生成を行っているため

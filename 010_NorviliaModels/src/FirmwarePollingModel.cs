@@ -59,6 +59,7 @@ namespace Norvilia.Models
 
             // 初期化
 
+            _pollingManager.Finish();
             Wait();
             // Clearing _cgiInq makes the next UpdateList size the inquiry array again for the new
             // paths, so it must happen after Wait and before polling restarts.

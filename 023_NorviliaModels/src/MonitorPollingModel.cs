@@ -84,6 +84,7 @@ namespace Norvilia.Models
         public void StartPolling(string pathOne, string pathTwo, string pathThree)
         {
             // ポーリング待ち
+            _pollingManager.Finish();
             Wait();
 
             // CGI照会

@@ -46,6 +46,7 @@ namespace Norvilia.Models
         {
             // Blocks until any round in progress finishes, so the query managers are not replaced
             // mid-round.
+            _pollingManager.Finish();
             Wait();
 
             // Dropping the managers forces UpdateList to rebuild them for the new path.

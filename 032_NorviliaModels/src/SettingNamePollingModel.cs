@@ -43,6 +43,7 @@ namespace Norvilia.Models
         {
             // Blocks until any running round has finished so the inquiry array is not replaced
             // while callbacks still index into it.
+            _pollingManager.Finish();
             Wait();
             
             // Dropping the inquiry objects forces UpdateList to size a fresh array for the new
