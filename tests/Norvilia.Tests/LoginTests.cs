@@ -44,8 +44,12 @@ namespace Norvilia.Tests
                 Assert.False(login.HasConfigFileEx(() => broken = true));
                 Assert.True(broken);
 
-                File.WriteAllText(path, "{\"Version\": \"2.0\", \"Search\": [], \"Tree\": []}");
+                File.WriteAllText(path, "{\"Search\": [], \"Tree\": []}");
                 broken = false;
+                Assert.True(login.HasConfigFileEx(() => broken = true));
+                Assert.False(broken);
+
+                File.WriteAllText(path, "{\"Version\": \"2.0\", \"Search\": [], \"Tree\": []}");
                 Assert.False(login.HasConfigFileEx(() => broken = true));
                 Assert.False(broken);
                 Assert.False(File.Exists(path));

@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Norvilia.Models;
 using Xunit;
 
@@ -40,6 +42,21 @@ namespace Norvilia.Tests
                 Assert.True(answered.Wait(5000));
                 Assert.Equal("on", env[0].Values["Ch1MicMute"]);
                 Assert.Equal("off", env[1].Values["StatusLedEnable"]);
+            }
+        }
+
+        /// <summary>Polling started while the config cannot be read skips its rounds, so stopping it still returns.</summary>
+        [Fact]
+        public void PollingStartedOnAnUnreadableConfigStillStops()
+        {
+            using (var env = new Registered(1))
+            {
+                env.Get<MonitorGenListModel>().GenList("Office", "Room01", "");
+                File.WriteAllText(env.ConfigPath, "{ not json");
+                var polling = new MonitorPollingModel(env.Get<MonitorModel>(), env.Get<CommonJsonModel>(), env.Get<CommonPasswordModel>());
+                polling.StartPolling("Office", "Room01", "");
+                Thread.Sleep(500);
+                Assert.True(Task.Run(() => polling.FinishPolling()).Wait(5000));
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Threading;
 using Norvilia.Models;
+using Norvilia.Services;
 using Xunit;
 
 namespace Norvilia.Tests
@@ -40,6 +41,20 @@ namespace Norvilia.Tests
                 Thread.Sleep(2500);
                 Assert.Equal("Y", rows[0].Name.Signal.Value);
             }
+        }
+
+        /// <summary>A page that stops its polling and starts it again at once ends the earlier loop, which runs its finish action.</summary>
+        [Fact]
+        public void PollingStartedRightAfterAStopEndsTheEarlierLoop()
+        {
+            var finished = 0;
+            var polling = new AsPollingManager(200, _ => { }, () => Interlocked.Increment(ref finished));
+            polling.Start();
+            polling.Finish();
+            polling.Start();
+            Devices.WaitFor(() => finished == 1, 2000);
+            polling.Finish();
+            Devices.WaitFor(() => finished == 2, 2000);
         }
     }
 }
