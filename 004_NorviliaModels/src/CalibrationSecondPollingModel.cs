@@ -205,6 +205,18 @@ namespace Norvilia.Models
                 }
             }
 
+            // Only rows paired with a matching entry get requests, so only they are counted.
+            int rowNum = Math.Min(calibrationSecondData.Length, _cgiInq.Length);
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = rowNum;
+            }
+            if (rowNum == 0)
+            {
+                FinishAll();
+                return;
+            }
+
             // 取得
             var cgiCount = 0;
             foreach (var unitSearch in readJsonInfo.Search)

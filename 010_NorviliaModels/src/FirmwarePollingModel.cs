@@ -241,6 +241,18 @@ namespace Norvilia.Models
 
             // ポーリング
 
+            // Only rows paired with a matching entry get requests, so only they are counted.
+            int rowNum = Math.Min(firmwareArray.Length, _cgiInq.Length);
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = rowNum;
+            }
+            if (rowNum == 0)
+            {
+                FinishAll();
+                return;
+            }
+
             Int32 cgiIdx = 0;
             foreach (AsJsonInfoSearch jsonSearch in readJsonInfo.Search)
             {
@@ -276,8 +288,12 @@ namespace Norvilia.Models
                     }
 
                     // Rows are paired with matching config entries by position: the nth match
-                    // queries the nth row. More matches than rows throws; fewer leaves later rows
-                    // without a query, so the finish count never reaches zero.
+                    // queries the nth row, and matches beyond the last row are left out.
+                    if (cgiIdx >= firmwareArray.Length)
+                    {
+                        break;
+                    }
+
                     GetListMain(cgiIdx,
                         ipAddress,
                         user,

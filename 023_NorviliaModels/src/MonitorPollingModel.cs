@@ -253,6 +253,11 @@ namespace Norvilia.Models
                 }
             }
 
+            // Only rows paired with a matching entry get requests, so only they are counted.
+            int rowNum = System.Math.Min(monitorArray.Length, _cgiInq.Length);
+            lock (_lockCountFinishAll) { _countFinishAll = rowNum; }
+            if (rowNum == 0) { FinishAll(); return; }
+
             // cgiIdx indexes both _cgiInq and the snapshot, so the n-th matching entry is paired
             // with the n-th monitor row, e.g. the third match with monitorArray[2].
             int cgiIdx = 0;       // リスト取得配列インデックス
@@ -281,6 +286,8 @@ namespace Norvilia.Models
                         _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out key, out iv);
                         pass = _commonCryptokeyModel.Decrypt(search.Cryptokey.Cryptokey, key, iv);
                     }
+
+                    if (cgiIdx >= monitorArray.Length) { break; }
 
                     GetListMain(cgiIdx, ipAddress, user, pass, macAddress, pathOne, pathTwo, pathThree, monitorArray[cgiIdx]);
                     cgiIdx++;

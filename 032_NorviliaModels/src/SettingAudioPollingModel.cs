@@ -172,6 +172,18 @@ namespace Norvilia.Models
                 }
             }
 
+            // Only rows paired with a matching entry get requests, so only they are counted.
+            int rowNum = Math.Min(settingAudioInfoArray.Length, _cgiInq.Length);
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = rowNum;
+            }
+            if (rowNum == 0)
+            {
+                FinishAll();
+                return;
+            }
+
             // cgiIdx counts only matching config lines, so the nth matching line is paired with
             // the nth list row; this holds only while the list was built from the same config in
             // the same order.
@@ -206,6 +218,11 @@ namespace Norvilia.Models
                         byte[] iniVector = new byte[32];
                         _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out pwdSalt, out iniVector);
                         pass = _commonCryptokeyModel.Decrypt(configLine.Cryptokey.Cryptokey, pwdSalt, iniVector);
+                    }
+
+                    if (cgiIdx >= settingAudioInfoArray.Length)
+                    {
+                        break;
                     }
 
                     GetListMain(cgiIdx, ipAddress, user, pass, macAddress, pathOne, pathTwo, pathThree, settingAudioInfoArray[cgiIdx]);

@@ -185,6 +185,18 @@ namespace Norvilia.Models
             }
 
 
+            // Only rows paired with a matching entry get requests, so only they are counted.
+            int rowNum = Math.Min(array.Length, _cgiInq.Length);
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = rowNum;
+            }
+            if (rowNum == 0)
+            {
+                FinishAll();
+                return;
+            }
+
             int cgiIdx = 0;
             byte[] key = null;
             byte[] iv = null;
@@ -218,6 +230,11 @@ namespace Norvilia.Models
                     {
                         _commonCryptokeyModel.GenKeyFromPassword(_commonCryptokeyModel.Cryptokey(), out key, out iv);
                         pass = _commonCryptokeyModel.Decrypt(info.Cryptokey.Cryptokey, key, iv);
+                    }
+
+                    if (cgiIdx >= array.Length)
+                    {
+                        break;
                     }
 
                     GetListMain(cgiIdx, ipAddress, user, pass, macAddress, pathOne, pathTwo, pathThree, array[cgiIdx]);

@@ -190,6 +190,18 @@ namespace Norvilia.Models
                 }
             }
 
+            // Only rows paired with a matching entry get requests, so only they are counted.
+            int rowNum = Math.Min(settingSystemInfo.Length, _cgiInq.Length);
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = rowNum;
+            }
+            if (rowNum == 0)
+            {
+                FinishAll();
+                return;
+            }
+
             var caslIdx = 0;
             foreach (var searchData in readJsonInfo.Search)
             {
@@ -219,6 +231,11 @@ namespace Norvilia.Models
                         _key,
                         _iv
                     );
+                }
+
+                if (caslIdx >= settingSystemInfo.Length)
+                {
+                    break;
                 }
 
                 GetListMain(
