@@ -2,6 +2,7 @@ using Norvilia.Services;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Net;
 using System.Reactive.Disposables;
@@ -109,6 +110,19 @@ namespace Norvilia.Models
             // first-step list by position.
             _cgiSet = new AsCgiManagerSet[cgiInfoCount];
 
+            // Only selected rows paired with a matching entry get a request, so only they are
+            // counted.
+            selectCount = calibrationFirstData.Take(cgiInfoCount).Count(unit => unit.IsSelected.Value);
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = selectCount;
+            }
+            if (selectCount == 0)
+            {
+                IsFinishExecAllMute.Value = true;
+                return;
+            }
+
             var cgiCount = 0;
             foreach (var unitSearch in readJsonInfo.Search)
             {
@@ -119,6 +133,11 @@ namespace Norvilia.Models
                 )
                 {
                     continue;
+                }
+
+                if (cgiCount >= calibrationFirstData.Length)
+                {
+                    break;
                 }
 
                 // Unselected rows still advance the index so entries and rows stay aligned by

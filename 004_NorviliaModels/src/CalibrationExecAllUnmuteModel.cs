@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Reactive.Disposables;
 using Reactive.Bindings;
@@ -91,6 +92,15 @@ namespace Norvilia.Models
                 // Sized by all matching entries, not just selected ones, so num can index it
                 // directly.
                 _cgiSet = new AsCgiManagerSet[devList];
+
+                // Only selected rows paired with a matching entry get a request, so only they are
+                // counted.
+                _countFinishAll = depArray.Take(devList).Count(line => line.IsSelected.Value == true);
+                if (_countFinishAll == 0)
+                {
+                    IsFinishExecAllUnmute.Value = true;
+                    return;
+                }
                 
                 // exec
                 int num = 0;
@@ -98,6 +108,11 @@ namespace Norvilia.Models
                 {
                     if (pathOne == obj.PathOne && pathTwo == obj.PathTwo && pathThree == obj.PathThree)
                     {
+                        if (num >= depArray.Length)
+                        {
+                            break;
+                        }
+
                         // num is shared between list rows and client slots, so list order must
                         // match the order of matching config entries.
                         if (depArray[num].IsSelected.Value == true)

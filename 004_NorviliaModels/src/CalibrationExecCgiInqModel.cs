@@ -2,6 +2,7 @@ using Norvilia.Services;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Net;
 using System.Reactive.Disposables;
@@ -104,14 +105,30 @@ namespace Norvilia.Models
                 _cgiInq[cgiIdx] = null;
             }
 
+            // Only selected rows paired with a matching entry get requests, so only they are
+            // counted.
+            numSelected = calibrationFirstList.Take(numSearch).Count(element => element.IsSelected.Value == true);
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = numSelected;
+            }
+            if (numSelected == 0)
+            {
+                PreRestart();
+                return;
+            }
+
             // calibrationIdx counts only matching entries, so the nth matching entry is paired
-            // with the nth row of the list. The list must hold at least as many rows as there are
-            // matching entries, or the index runs past its end.
+            // with the nth row of the list; entries beyond the last row are left out.
             int calibrationIdx = 0;
             foreach (var jsonSearch in jsonInfo.Search)
             {
                 if ((pathOne == jsonSearch.PathOne) && (pathTwo == jsonSearch.PathTwo) && (pathThree == jsonSearch.PathThree))
                 {
+                    if (calibrationIdx >= calibrationFirstList.Length)
+                    {
+                        break;
+                    }
                     if (calibrationFirstList[calibrationIdx].IsSelected.Value == true)
                     {
                         var ipAddress = jsonSearch.IpAddress;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Reactive.Disposables;
 using Reactive.Bindings;
@@ -94,6 +95,15 @@ namespace Norvilia.Models
 
                 // One slot per matching config entry; slots for unselected rows stay null.
                 _cgiSet = new AsCgiManagerSet[devList];
+
+                // Only selected rows paired with a matching entry get a request, so only they are
+                // counted.
+                _countFinishAll = depArray.Take(devList).Count(line => line.IsSelected.Value == true);
+                if (_countFinishAll == 0)
+                {
+                    IsFinishExecSetGain.Value = true;
+                    return;
+                }
                 
                 // exec
                 int idxLine = 0;
@@ -102,6 +112,11 @@ namespace Norvilia.Models
                 {
                     if (pathOne == obj.PathOne && pathTwo == obj.PathTwo && pathThree == obj.PathThree)
                     {
+                        if (idxLine >= depArray.Length)
+                        {
+                            break;
+                        }
+
                         // idxLine and cgiIdx always move together, so list position must match the
                         // order of matching config entries.
                         if (depArray[idxLine].IsSelected.Value == true)

@@ -115,7 +115,7 @@ namespace Norvilia.Models
                 // Only selected rows paired with a matching entry get a request, so only they are
                 // counted.
                 _countFinishAll = 0;
-                for (var i = 0; i < cgiCnt; i++)
+                for (var i = 0; i < cgiCnt && i < calibrationFirstInfoAry.Length; i++)
                 {
                     if (calibrationFirstInfoAry[i].IsSelected.Value == true)
                     {
@@ -135,6 +135,11 @@ namespace Norvilia.Models
                         pathTwo == path.PathTwo &&
                         pathThree == path.PathThree)
                     {
+                        if (cgiCnt >= calibrationFirstInfoAry.Length)
+                        {
+                            break;
+                        }
+
                         // cgiCnt is both the _cgiSet slot and the row index, so it must advance
                         // for every matching entry whether or not the row is selected.
                         if (calibrationFirstInfoAry[cgiCnt].IsSelected.Value == true)
