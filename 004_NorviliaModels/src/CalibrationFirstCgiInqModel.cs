@@ -93,6 +93,20 @@ namespace Norvilia.Models
                 _cgiInq[i] = null;
                 _cgiSet[i] = null;
             }
+
+            // Only rows paired with a matching entry are queried, so only they are counted.
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = cnt;
+            }
+            if (cnt == 0)
+            {
+                if (_callbackFinish != null)
+                {
+                    _callbackFinish();
+                }
+                return;
+            }
             int idx = 0;
             foreach (AsJsonInfoSearch search in _readJsonInfo.Search)
             {

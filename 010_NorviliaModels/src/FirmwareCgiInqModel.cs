@@ -94,6 +94,15 @@ namespace Norvilia.Models
                 _cgiInq[i] = null;
             }
 
+            // Only rows paired with a matching entry are queried, so only they are counted.
+            lock (_lockCountFinishAll) {
+                _countFinishAll = matchCount;
+            }
+            if (matchCount == 0) {
+                _callbackFinish?.Invoke();
+                return;
+            }
+
             foreach (var search in _readJsonInfo.Search) {
                 if (pathOne == search.PathOne && pathTwo == search.PathTwo && pathThree == search.PathThree) {
                     var ipAddress = search.IpAddress;

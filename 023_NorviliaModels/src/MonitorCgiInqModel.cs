@@ -69,6 +69,9 @@ namespace Norvilia.Models
 
             var index2 = 0;
             for (var index = 0; index < numInq; index++) _cgiInq[index] = null;
+            // Only rows paired with a matching entry are queried, so only they are counted.
+            lock (_lockCountFinishAll) { _countFinishAll = numInq; }
+            if (numInq == 0) { if (_callbackFinish != null) _callbackFinish(); return; }
             foreach (var searchInfo in _readJsonInfo.Search)
             {
                 if (pathOne == searchInfo.PathOne && pathTwo == searchInfo.PathTwo && pathThree == searchInfo.PathThree)

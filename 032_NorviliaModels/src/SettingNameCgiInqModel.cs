@@ -77,6 +77,17 @@ namespace Norvilia.Models
                 _cgiInq[i] = null;
             }
 
+            // Only rows paired with a matching entry are queried, so only they are counted.
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = numInq;
+            }
+            if (numInq == 0)
+            {
+                if (_callbackFinish != null) _callbackFinish();
+                return;
+            }
+
             int cgiIdx = 0;
             foreach (AsJsonInfoSearch configLine in _readJsonInfo.Search)
             {

@@ -95,6 +95,17 @@ namespace Norvilia.Models
                 _cgiInq[i] = null;
             }
 
+            // Only rows paired with a matching entry are queried, so only they are counted.
+            lock (_lockCountFinishAll)
+            {
+                _countFinishAll = caslCnt;
+            }
+            if (caslCnt == 0)
+            {
+                _callbackFinish?.Invoke();
+                return;
+            }
+
             var caslIdx = 0;
             foreach (var searchData in _readJsonInfo.Search)
             {
