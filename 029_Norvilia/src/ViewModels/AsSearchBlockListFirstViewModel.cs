@@ -135,10 +135,11 @@ namespace Norvilia.ViewModels
             IsAllSelected = SearchListFirstData
                             .ObserveElementObservableProperty(x => x.IsSelected)
                             .Select(x => IsSelected_OneToAll())
-                            .ToReactiveProperty(mode: ReactivePropertyMode.Default);
+                            .ToReactiveProperty(mode: ReactivePropertyMode.Default)
+                            .AddTo(_disposables);
             // Two-way link: ticking the header pushes to rows, and row changes recompute the
             // header through the pipeline above.
-            IsAllSelected.Subscribe(x => IsSelected_AllToOne(x));
+            IsAllSelected.Subscribe(x => IsSelected_AllToOne(x)).AddTo(_disposables);
         }
 
         /// <summary>
@@ -234,6 +235,7 @@ namespace Norvilia.ViewModels
         {
             // The target must be this view model type; any other object makes the cast throw.
             AsSearchBlockListFirstViewModel lthis = (AsSearchBlockListFirstViewModel)target;
+            ((IDisposable)lthis).Dispose();
             lthis.IsAllSelected = default;
             lthis.IsEnableSearchButtonFirst = default;
             lthis.Loaded = default;

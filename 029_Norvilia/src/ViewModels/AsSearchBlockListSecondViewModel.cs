@@ -85,7 +85,8 @@ namespace Norvilia.ViewModels
 			IsAllSelected = SearchListSecondData
 				.ObserveElementObservableProperty(x => x.IsSelected)
 				.Select(x => IsSelected_OneToAll())
-				.ToReactiveProperty();
+				.ToReactiveProperty()
+				.AddTo(_disposables);
 
 			// Pushing the header value back to rows only acts for true or false; null, the mixed
 			// state, leaves rows as they are. Row updates then re-trigger the recompute, which
@@ -93,7 +94,7 @@ namespace Norvilia.ViewModels
 			IsAllSelected.Subscribe(x =>
 			{
 				IsSelected_AllToOne(x);
-			});
+			}).AddTo(_disposables);
 		}
 
 		private bool? IsSelected_OneToAll()
@@ -289,6 +290,7 @@ namespace Norvilia.ViewModels
 		public override void DetachProc(object target)
 		{
 			var cv = (AsSearchBlockListSecondViewModel)target;
+			((IDisposable)cv).Dispose();
 
 			cv.IsAllSelected = null;
 			cv.Loaded = null;
