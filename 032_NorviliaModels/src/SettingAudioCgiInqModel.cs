@@ -133,8 +133,7 @@ namespace Norvilia.Models
 
                     // IsDefault and SameAsAdmin are nullable. A null value is treated as false,
                     // which means the per-entry value is used.
-                    if (json.Username.IsDefault != null &&
-                        (Boolean)json.Username.IsDefault == true)
+                    if (json.Username.IsDefault == true)
                     {
                         username = _commonCryptokeyModel.Username();
                     }
@@ -145,8 +144,7 @@ namespace Norvilia.Models
 
                     String cryptokey;
 
-                    if (json.Cryptokey.SameAsAdmin != null &&
-                        (Boolean)json.Cryptokey.SameAsAdmin == true)
+                    if (json.Cryptokey.SameAsAdmin == true)
                     {
                         cryptokey = _commonCryptokeyModel.Cryptokey();
                     }

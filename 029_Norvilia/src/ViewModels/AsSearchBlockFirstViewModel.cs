@@ -190,7 +190,7 @@ namespace Norvilia.ViewModels
             _rmipSettingModel.StoreInitialList();
             _commonDetachModel = commonDetachModel;
             // Registered last, after every member the detach step clears has been assigned.
-            _commonDetachModel.DetachList.Add((CommonDetachModelInfo)new SearchBlockFirstDetachModelInfo { Target = this });
+            _commonDetachModel.DetachList.Add(new SearchBlockFirstDetachModelInfo { Target = this });
         }
 
         #endregion

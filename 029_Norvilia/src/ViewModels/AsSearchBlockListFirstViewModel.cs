@@ -102,7 +102,7 @@ namespace Norvilia.ViewModels
             _commonDetachModel = commonDetachModel;
             // Registers this instance so the shared detach step can clear its reactive members
             // when the page is left.
-            _commonDetachModel.DetachList.Add((CommonDetachModelInfo)new SearchBlockListFirstDetachModelInfo { Target = this });
+            _commonDetachModel.DetachList.Add(new SearchBlockListFirstDetachModelInfo { Target = this });
         }
         #endregion
 
