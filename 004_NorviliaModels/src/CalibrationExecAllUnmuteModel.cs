@@ -80,22 +80,22 @@ namespace Norvilia.Models
                 }
 
                 // update device number
-                int devList = 0;
+                int devCount = 0;
                 foreach (var obj in getJsonData.Search)
                 {
                     if (pathOne == obj.PathOne && pathTwo == obj.PathTwo && pathThree == obj.PathThree)
                     {
-                        devList += 1;
+                        devCount += 1;
                     }
                 }
 
                 // Sized by all matching entries, not just selected ones, so num can index it
                 // directly.
-                _cgiSet = new AsCgiManagerSet[devList];
+                _cgiSet = new AsCgiManagerSet[devCount];
 
                 // Only selected rows paired with a matching entry get a request, so only they are
                 // counted.
-                _countFinishAll = depArray.Take(devList).Count(line => line.IsSelected.Value == true);
+                _countFinishAll = depArray.Take(devCount).Count(line => line.IsSelected.Value == true);
                 if (_countFinishAll == 0)
                 {
                     IsFinishExecAllUnmute.Value = true;

@@ -205,13 +205,13 @@ namespace Norvilia.Models
         {
             var timeout = KTimeout;
             // The fifth constructor argument is always false here.
-            var prm = false;
+            var isPolling = false;
 
             _cgiSet[cgiIdx] = new AsCgiManagerSet(ipAddress,
                                                   timeout,
                                                   user,
                                                   pass,
-                                                  prm);
+                                                  isPolling);
         }
 
         private void TrySet(int cgiIdx,

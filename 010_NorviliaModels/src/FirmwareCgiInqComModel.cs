@@ -103,12 +103,12 @@ namespace Norvilia.Models
         protected void InitInq(int cgiIdx, string ipAddress, string user, string pass)
         {
             // ポーリング時のみ表情を認証処理
-            bool isFacial = false;
+            bool isPolling = false;
             // The last constructor flag is set only when the subclass reports the polling type.
-            if ( Type() == CgiInqType.KCgiInq_Polling ) isFacial = true;
+            if ( Type() == CgiInqType.KCgiInq_Polling ) isPolling = true;
             const int timeout = KTimeout;
             if ( _cgiInq[cgiIdx] == null ) {
-                _cgiInq[cgiIdx] = new AsCgiManagerInq( ipAddress, timeout, user, pass, isFacial );
+                _cgiInq[cgiIdx] = new AsCgiManagerInq( ipAddress, timeout, user, pass, isPolling );
             }
         }
 

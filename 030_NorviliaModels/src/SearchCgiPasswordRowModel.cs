@@ -421,24 +421,20 @@ namespace Norvilia.Models
         /// </summary>
         private bool PasswordValidationCheck_MixCharType(string password)
         {
-            var flagC1 = false;
-            var flagC2 = false;
-            var flagC3 = false;
+            var hasUpper = false;
+            var hasLower = false;
+            var hasDigit = false;
 
             for (var i = 0; i < password.Length; i++)
             {
                 var c = password[i];
 
-                if ('A' <= c && c <= 'Z') { flagC1 = true; continue; }
-                if ('a' <= c && c <= 'z') { flagC2 = true; continue; }
-                if ('0' <= c && c <= '9') { flagC3 = true; continue; }
+                if ('A' <= c && c <= 'Z') { hasUpper = true; continue; }
+                if ('a' <= c && c <= 'z') { hasLower = true; continue; }
+                if ('0' <= c && c <= '9') { hasDigit = true; continue; }
             }
 
-            var flag = false;
-
-            if (flagC1 && flagC2 && flagC3) { flag = true; }
-
-            return flag;
+            return hasUpper && hasLower && hasDigit;
         }
     }
 }

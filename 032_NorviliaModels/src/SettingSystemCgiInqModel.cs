@@ -78,19 +78,19 @@ namespace Norvilia.Models
                 return;
             }
 
-            var caslCnt = 0;
+            var cgiCnt = 0;
             foreach (var searchData in _readJsonInfo.Search)
             {
                 if (pathOne != searchData.PathOne)     continue;
                 if (pathTwo != searchData.PathTwo)     continue;
                 if (pathThree != searchData.PathThree) continue;
-                caslCnt++;
+                cgiCnt++;
             }
 
             // One inquiry slot per matching configuration entry; each slot is filled by InitInq
             // with the same index.
-            _cgiInq = new AsCgiManagerInq[caslCnt];
-            for (var i = 0; i < caslCnt; i++)
+            _cgiInq = new AsCgiManagerInq[cgiCnt];
+            for (var i = 0; i < cgiCnt; i++)
             {
                 _cgiInq[i] = null;
             }
@@ -98,15 +98,15 @@ namespace Norvilia.Models
             // Only rows paired with a matching entry are queried, so only they are counted.
             lock (_lockCountFinishAll)
             {
-                _countFinishAll = caslCnt;
+                _countFinishAll = cgiCnt;
             }
-            if (caslCnt == 0)
+            if (cgiCnt == 0)
             {
                 _callbackFinish?.Invoke();
                 return;
             }
 
-            var caslIdx = 0;
+            var cgiIdx = 0;
             foreach (var searchData in _readJsonInfo.Search)
             {
                 if (pathOne != searchData.PathOne)     continue;
@@ -141,7 +141,7 @@ namespace Norvilia.Models
                 }
 
                 GetListMain(
-                    caslIdx,
+                    cgiIdx,
                     ipAddress,
                     username,
                     decryptPassword,
@@ -149,9 +149,9 @@ namespace Norvilia.Models
                     pathOne,
                     pathTwo,
                     pathThree,
-                    settingSystemInfo[caslIdx]
+                    settingSystemInfo[cgiIdx]
                 );
-                caslIdx++;
+                cgiIdx++;
             }
         }
 

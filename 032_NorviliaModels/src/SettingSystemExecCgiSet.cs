@@ -125,8 +125,8 @@ namespace Norvilia.Models
             var settingSystemCollection = _settingListSystemModel.SettingListSystemData();
             // A snapshot of the rows, indexed in the same order as the matching json.Search
             // entries.
-            var arwSettingSystem        = new SettingListSystemInfo[settingSystemCollection.Count];
-            settingSystemCollection.CopyTo(arwSettingSystem, 0);
+            var settingSystemArray      = new SettingListSystemInfo[settingSystemCollection.Count];
+            settingSystemCollection.CopyTo(settingSystemArray, 0);
 
             var json = _jsonModel.ReadConfigFile(null);
             if (json == null)
@@ -187,7 +187,7 @@ namespace Norvilia.Models
                         pathTwo == search1.PathTwo &&
                         pathThree == search1.PathThree)
                     {
-                        if (arwSettingSystem[idxJson].IsEnabled.Value)
+                        if (settingSystemArray[idxJson].IsEnabled.Value)
                         {
                             numSearch++;
                         }
@@ -213,7 +213,7 @@ namespace Norvilia.Models
                         pathTwo == search1.PathTwo &&
                         pathThree == search1.PathThree)
                     {
-                        if (arwSettingSystem[idxJson].IsEnabled.Value)
+                        if (settingSystemArray[idxJson].IsEnabled.Value)
                         {
                             //////////////////////////////////////////////////////
                             // jsonデータ
@@ -235,7 +235,7 @@ namespace Norvilia.Models
 
                             // cgiIdx counts only enabled rows, so it always stays within the
                             // _cgiSet array sized above.
-                            SetListMain(numSearch, ipAddress, user, pass, arwSettingSystem[idxJson]);
+                            SetListMain(numSearch, ipAddress, user, pass, settingSystemArray[idxJson]);
                             numSearch++;
                         }
                         idxJson++;

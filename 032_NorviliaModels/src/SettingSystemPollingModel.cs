@@ -174,17 +174,17 @@ namespace Norvilia.Models
             // existing inquiry objects.
             if (_cgiInq == null)
             {
-                var caslCnt = 0;
+                var cgiCnt = 0;
                 foreach (var searchData in readJsonInfo.Search)
                 {
                     if (pathOne != searchData.PathOne)     continue;
                     if (pathTwo != searchData.PathTwo)     continue;
                     if (pathThree != searchData.PathThree) continue;
-                    caslCnt++;
+                    cgiCnt++;
                 }
 
-                _cgiInq = new AsCgiManagerInq[caslCnt];
-                for (int i = 0; i < caslCnt; i++)
+                _cgiInq = new AsCgiManagerInq[cgiCnt];
+                for (int i = 0; i < cgiCnt; i++)
                 {
                     _cgiInq[i] = null;
                 }
@@ -202,7 +202,7 @@ namespace Norvilia.Models
                 return;
             }
 
-            var caslIdx = 0;
+            var cgiIdx = 0;
             foreach (var searchData in readJsonInfo.Search)
             {
                 if (pathOne != searchData.PathOne)     continue;
@@ -233,13 +233,13 @@ namespace Norvilia.Models
                     );
                 }
 
-                if (caslIdx >= settingSystemInfo.Length)
+                if (cgiIdx >= settingSystemInfo.Length)
                 {
                     break;
                 }
 
                 GetListMain(
-                    caslIdx,
+                    cgiIdx,
                     ipAddress,
                     username,
                     decryptPassword,
@@ -247,9 +247,9 @@ namespace Norvilia.Models
                     pathOne,
                     pathTwo,
                     pathThree,
-                    settingSystemInfo[caslIdx]
+                    settingSystemInfo[cgiIdx]
                 );
-                caslIdx++;
+                cgiIdx++;
             }
         }
 

@@ -379,19 +379,19 @@ public class AsOptionPaneViewModel : BindableBase, IDisposable
 		bool bNumber = false;
 
 		//1文字ずつ確認し"大文字""小文字""数字"にそれぞれ分類
-		for (int kitsu = 0; kitsu < password.Length; kitsu++)
+		for (int i = 0; i < password.Length; i++)
 		{
-			if (('A' <= password[kitsu]) && (password[kitsu] <= 'Z'))
+			if (('A' <= password[i]) && (password[i] <= 'Z'))
 			{
 				bLarge = true;
 				continue;
 			}
-			if (('a' <= password[kitsu]) && (password[kitsu] <= 'z'))
+			if (('a' <= password[i]) && (password[i] <= 'z'))
 			{
 				bSmall = true;
 				continue;
 			}
-			if (('0' <= password[kitsu]) && (password[kitsu] <= '9'))
+			if (('0' <= password[i]) && (password[i] <= '9'))
 			{
 				bNumber = true;
 				continue;
