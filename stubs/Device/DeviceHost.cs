@@ -1,5 +1,5 @@
 // A plain stand-in for the networked microphone, used for tests and tries on this machine.
-// Written from the program's callers (the CGI models and the UDP code in 028_NorviliaServices)
+// Written from the program's callers (the CGI models and the UDP code in NorviliaModels/Services)
 // and DEVICE.md; it is not the real device's software.
 using System;
 using System.Collections.Generic;
