@@ -43,8 +43,7 @@ namespace Norvilia.Models
         {
             // ポーリング制御で共有しているデータにアクセス探作をしないように、
             // ポーリング終了を待ってから必要なパラメータを引数にセットする。
-            _pollingManager.Finish();
-            Wait();
+            FinishPolling();
 
             _cgiInq = null;
             _cgiSet = null;

@@ -46,8 +46,7 @@ namespace Norvilia.Models
         {
             // Waits for any round in progress to end before resetting state, so a running round
             // does not use a cleared _cgiInq.
-            _pollingManager.Finish();
-            Wait();
+            FinishPolling();
 
             // Exec呼び出しごとにAsCgiManagerInqのインスタンス生成を行っているため
             // nullを入れて整理しておく

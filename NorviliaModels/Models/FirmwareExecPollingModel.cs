@@ -87,8 +87,7 @@ namespace Norvilia.Models
             }
 
             // Waits for any earlier poll cycle to end before the shared fields are replaced.
-            _pollingManager.Finish();
-            Wait();
+            FinishPolling();
 
             _callbackFinish = callbackFinish;
 

@@ -59,8 +59,7 @@ namespace Norvilia.Models
 
             // 初期化
 
-            _pollingManager.Finish();
-            Wait();
+            FinishPolling();
             // Clearing _cgiInq makes the next UpdateList size the inquiry array again for the new
             // paths, so it must happen after Wait and before polling restarts.
             _cgiInq = null;
@@ -199,19 +198,6 @@ namespace Norvilia.Models
             FirmwareInfo[] firmwareArray = new FirmwareInfo[firmwareInfoCollection.Count];
             firmwareInfoCollection.CopyTo(firmwareArray, 0);
 
-            lock (_lockCountFinishAll)
-            {
-                // One pending finish per row; with 3 rows the wait loop in ExecTask exits after
-                // three DecCountAll calls.
-                _countFinishAll = firmwareInfoCollection.Count;
-            }
-
-            if (firmwareInfoCollection.Count == 0)
-            {
-                FinishAll();
-                return;
-            }
-
 
             // 初期化
 
@@ -241,7 +227,8 @@ namespace Norvilia.Models
 
             // ポーリング
 
-            // Only rows paired with a matching entry get requests, so only they are counted.
+            // Only rows paired with a matching entry get requests, so only they are counted; the
+            // count is set before any request goes out, and an empty round finishes here.
             int rowNum = Math.Min(firmwareArray.Length, _cgiInq.Length);
             lock (_lockCountFinishAll)
             {

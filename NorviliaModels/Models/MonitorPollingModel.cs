@@ -84,8 +84,7 @@ namespace Norvilia.Models
         public void StartPolling(string pathOne, string pathTwo, string pathThree)
         {
             // ポーリング待ち
-            _pollingManager.Finish();
-            Wait();
+            FinishPolling();
 
             // CGI照会
             _cgiInq = null;
@@ -226,11 +225,6 @@ namespace Norvilia.Models
             // indexes used below.
             monitorList.CopyTo(monitorArray, 0);
 
-            // The counter starts at the row count and each FinishRow lowers it by one; at zero the
-            // round is complete.
-            lock (_lockCountFinishAll) { _countFinishAll = monitorList.Count; }
-            if (monitorList.Count == 0) { FinishAll(); return; }
-
             // CGI照会インスタンス
             if (_cgiInq == null)
             {
@@ -253,7 +247,8 @@ namespace Norvilia.Models
                 }
             }
 
-            // Only rows paired with a matching entry get requests, so only they are counted.
+            // Only rows paired with a matching entry get requests, so only they are counted; the
+            // count is set before any request goes out, and an empty round finishes here.
             int rowNum = System.Math.Min(monitorArray.Length, _cgiInq.Length);
             lock (_lockCountFinishAll) { _countFinishAll = rowNum; }
             if (rowNum == 0) { FinishAll(); return; }

@@ -46,8 +46,7 @@ namespace Norvilia.Models
         {
             // Blocks until any round in progress finishes, so the query managers are not replaced
             // mid-round.
-            _pollingManager.Finish();
-            Wait();
+            FinishPolling();
 
             // Dropping the managers forces UpdateList to rebuild them for the new path.
             _cgiInq = null;
@@ -139,19 +138,6 @@ namespace Norvilia.Models
             SettingListAudioInfo[] settingAudioInfoArray = new SettingListAudioInfo[settingAudioInfoList.Count];
             settingAudioInfoList.CopyTo(settingAudioInfoArray, 0);
 
-            lock (_lockCountFinishAll)
-            {
-                // Set before any request goes out so an early reply cannot count down below the
-                // true total.
-                _countFinishAll = settingAudioInfoList.Count;
-            }
-
-            if (settingAudioInfoList.Count == 0)
-            {
-                FinishAll();
-                return;
-            }
-
             // Managers are built only on the first round after StartPolling and reused after that;
             // each slot is filled lazily in InitInq.
             if (_cgiInq == null)
@@ -172,7 +158,8 @@ namespace Norvilia.Models
                 }
             }
 
-            // Only rows paired with a matching entry get requests, so only they are counted.
+            // Only rows paired with a matching entry get requests, so only they are counted; the
+            // count is set before any request goes out, and an empty round finishes here.
             int rowNum = Math.Min(settingAudioInfoArray.Length, _cgiInq.Length);
             lock (_lockCountFinishAll)
             {

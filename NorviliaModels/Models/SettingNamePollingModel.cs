@@ -43,8 +43,7 @@ namespace Norvilia.Models
         {
             // Blocks until any running round has finished so the inquiry array is not replaced
             // while callbacks still index into it.
-            _pollingManager.Finish();
-            Wait();
+            FinishPolling();
             
             // Dropping the inquiry objects forces UpdateList to size a fresh array for the new
             // path selection on the next round.
@@ -146,19 +145,6 @@ namespace Norvilia.Models
             SettingListNameInfo[] array = new SettingListNameInfo[list.Count];
             list.CopyTo(array, 0);
 
-            lock(_lockCountFinishAll)
-            {
-                // One count per row; each FinishRow decrements it once, and reaching zero ends the
-                // round.
-                _countFinishAll = list.Count;
-            }
-
-            if (list.Count == 0)
-            {
-                FinishAll();
-                return;
-            }
-
 
             // The array is built once per StartPolling and its inquiry objects are reused across
             // rounds.
@@ -185,7 +171,8 @@ namespace Norvilia.Models
             }
 
 
-            // Only rows paired with a matching entry get requests, so only they are counted.
+            // Only rows paired with a matching entry get requests, so only they are counted; the
+            // count is set before any request goes out, and an empty round finishes here.
             int rowNum = Math.Min(array.Length, _cgiInq.Length);
             lock (_lockCountFinishAll)
             {

@@ -58,8 +58,7 @@ namespace Norvilia.Models
         {
             // Clearing _cgiInq while a round is still using it would break that round, so the timer
             // is stopped and the wait comes first.
-            _pollingManager.Finish();
-            Wait();
+            FinishPolling();
             _cgiInq = null;
             SetParam(pathOne, pathTwo, pathThree);
             _pollingManager.Start();
@@ -159,17 +158,6 @@ namespace Norvilia.Models
             var settingSystemInfo   = new SettingListSystemInfo[settingSystemData.Count];
             settingSystemData.CopyTo(settingSystemInfo, 0);
 
-            lock (_lockCountFinishAll)
-            {
-                _countFinishAll = settingSystemData.Count;
-            }
-
-            if (settingSystemData.Count == 0)
-            {
-                FinishAll();
-                return;
-            }
-
             // The slots are rebuilt only after StartPolling resets them, so later rounds reuse the
             // existing inquiry objects.
             if (_cgiInq == null)
@@ -190,7 +178,8 @@ namespace Norvilia.Models
                 }
             }
 
-            // Only rows paired with a matching entry get requests, so only they are counted.
+            // Only rows paired with a matching entry get requests, so only they are counted; the
+            // count is set before any request goes out, and an empty round finishes here.
             int rowNum = Math.Min(settingSystemInfo.Length, _cgiInq.Length);
             lock (_lockCountFinishAll)
             {
