@@ -64,34 +64,12 @@ namespace Norvilia.Models
             }
 
             // 完了ステータスリセット
-            var selectCount = 0;
             // Per-row success flags are cleared so the results of an earlier run are not shown.
             foreach (var unit in collection)
             {
                 unit.IsSuccessExecAllMute.Value = false;
-
-                if (unit.IsSelected.Value)
-                {
-                    selectCount++;
-                }
             }
             IsFinishExecAllMute.Value = false;
-
-            // _countFinishAllは子スレッドで到達したらデクリメントしてくのでロックしておく
-            lock (_lockCountFinishAll)
-            {
-                // One decrement is expected per response, so the count equals the number of
-                // selected rows, not the number of devices.
-                _countFinishAll = selectCount;
-            }
-
-            // リストに要素がない場合はそのまま処理を抜ける
-            if (selectCount == 0)
-            {
-                // With nothing selected there is nothing to wait for, so the finish flag is set now.
-                IsFinishExecAllMute.Value = true;
-                return;
-            }
 
             var cgiInfoCount = 0;
             foreach (var unitSearch in readJsonInfo.Search)
@@ -110,9 +88,11 @@ namespace Norvilia.Models
             // first-step list by position.
             _cgiSet = new AsCgiManagerSet[cgiInfoCount];
 
-            // Only selected rows paired with a matching entry get a request, so only they are
-            // counted.
-            selectCount = calibrationFirstData.Take(cgiInfoCount).Count(unit => unit.IsSelected.Value);
+            // One decrement is expected per response, so only selected rows paired with a matching
+            // entry, which get a request, are counted. With none there is nothing to wait for, so
+            // the finish flag is set now.
+            var selectCount = calibrationFirstData.Take(cgiInfoCount).Count(unit => unit.IsSelected.Value);
+            // _countFinishAllは子スレッドで到達したらデクリメントしてくのでロックしておく
             lock (_lockCountFinishAll)
             {
                 _countFinishAll = selectCount;

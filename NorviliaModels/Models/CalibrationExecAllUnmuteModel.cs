@@ -56,29 +56,10 @@ namespace Norvilia.Models
                 // A missing config leaves the finish flag false.
                 return;
             }
-            // update countFinishAll
-            int countTrue = 0;
-            foreach (var line in lines)
-            {
-                // The count covers selected rows, matching the number of requests sent below, one
-                // per selected row.
-                if (line.IsSelected.Value == true)
-                {
-                    countTrue += 1;
-                }
-            }
             IsFinishExecAllUnmute.Value = false;
             
             lock (_lockCountFinishAll)
             {
-                _countFinishAll = countTrue;
-                if (countTrue == 0)
-                {
-                    // With no selected rows there is nothing to wait for, so the finish flag is set now.
-                    IsFinishExecAllUnmute.Value = true;
-                    return;
-                }
-
                 // update device number
                 int devCount = 0;
                 foreach (var obj in getJsonData.Search)
@@ -93,8 +74,9 @@ namespace Norvilia.Models
                 // directly.
                 _cgiSet = new AsCgiManagerSet[devCount];
 
-                // Only selected rows paired with a matching entry get a request, so only they are
-                // counted.
+                // update countFinishAll: the count covers the selected rows paired with a matching
+                // entry, matching the requests sent below, one per such row. With none there is
+                // nothing to wait for, so the finish flag is set now.
                 _countFinishAll = depArray.Take(devCount).Count(line => line.IsSelected.Value == true);
                 if (_countFinishAll == 0)
                 {

@@ -62,33 +62,14 @@ namespace Norvilia.Models
                 return;
             }
 
-            int numSelected = 0;
             foreach (var element in calibrationFirstReactiveCollection)
             {
                 element.SuccessCalMode.Value = false;
                 element.SuccessMute.Value = false;
                 element.IsSuccessExecCgiInq.Value = false;
-                if (element.IsSelected.Value == true)
-                {
-                    numSelected++;
-                }
             }
             // Reset before the count is set so a result from an earlier run cannot stay visible.
             IsSuccessExecCgiInq.Value = false;
-
-            // The count is taken under the lock because response callbacks decrement it from other
-            // threads.
-            lock (_lockCountFinishAll)
-            {
-                _countFinishAll = numSelected;
-            }
-            // With nothing selected no response will ever arrive to reach FinishAll, so polling is
-            // restarted here.
-            if (numSelected == 0)
-            {
-                PreRestart();
-                return;
-            }
 
             int numSearch = 0;
             foreach (var jsonSearch in jsonInfo.Search)
@@ -106,8 +87,9 @@ namespace Norvilia.Models
             }
 
             // Only selected rows paired with a matching entry get requests, so only they are
-            // counted.
-            numSelected = calibrationFirstList.Take(numSearch).Count(element => element.IsSelected.Value == true);
+            // counted, under the lock because response callbacks decrement it from other threads.
+            // With none, no response will ever reach FinishAll, so polling is restarted here.
+            int numSelected = calibrationFirstList.Take(numSearch).Count(element => element.IsSelected.Value == true);
             lock (_lockCountFinishAll)
             {
                 _countFinishAll = numSelected;

@@ -58,31 +58,16 @@ namespace Norvilia.Models
                 return;
             }
             
-            // update countFinishAll
-            int countTrue = 0;
             foreach (var line in lines)
             {                
                 // Every row's gain result is cleared first, including unselected rows, so old
                 // results do not remain.
                 line.IsSuccessExecSetGain.Value = false;
-                
-                if (line.IsSelected.Value == true)
-                {
-                    countTrue += 1;
-                }
             }
             IsFinishExecSetGain.Value = false;
             
             lock (_lockCountFinishAll)
             {
-                _countFinishAll = countTrue;
-                if (countTrue == 0)
-                {
-                    // With no selected rows there is nothing to wait for, so the finish flag is set now.
-                    IsFinishExecSetGain.Value = true;
-                    return;
-                }
-
                 // update device number
                 int devCount = 0;
                 foreach (var obj in getJsonData.Search)
@@ -96,8 +81,9 @@ namespace Norvilia.Models
                 // One slot per matching config entry; slots for unselected rows stay null.
                 _cgiSet = new AsCgiManagerSet[devCount];
 
-                // Only selected rows paired with a matching entry get a request, so only they are
-                // counted.
+                // update countFinishAll: only selected rows paired with a matching entry get a
+                // request, so only they are counted. With none there is nothing to wait for, so the
+                // finish flag is set now.
                 _countFinishAll = depArray.Take(devCount).Count(line => line.IsSelected.Value == true);
                 if (_countFinishAll == 0)
                 {

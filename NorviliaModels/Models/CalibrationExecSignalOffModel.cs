@@ -2,6 +2,7 @@ using Norvilia.Services;
 using Reactive.Bindings;
 using Reactive.Bindings.Extensions;
 using System;
+using System.Linq;
 using System.Net;
 using System.Reactive.Disposables;
 
@@ -53,8 +54,8 @@ namespace Norvilia.Models
 
         /// <summary>
         /// The three path values pick which config entries apply. The n-th matching entry is paired
-        /// with the n-th row of the first list, so both must be in the same order and the list must
-        /// hold at least as many rows as there are matching entries.
+        /// with the n-th row of the first list, so both must be in the same order; entries beyond
+        /// the last row are left out.
         /// </summary>
         public void Exec(string pathOne, string pathTwo, string pathThree)
         {
@@ -71,16 +72,11 @@ namespace Norvilia.Models
                 return;
             }
 
-            int cntCheck = 0;
             foreach (var item in calibrationFirstInfoSet)
             {
                 // Every row's success flag is cleared first so a row left over from an earlier run
                 // cannot look successful.
                 item.IsSuccessExecSignalOff.Value = false;
-                if (item.IsSelected.Value == true)
-                {
-                    cntCheck += 1;
-                }
             }
 
             IsFinishExecSignalOff.Value = false;
@@ -90,15 +86,6 @@ namespace Norvilia.Models
             // response that arrives early cannot count down from a stale value.
             lock (_lockCountFinishAll)
             {
-                _countFinishAll = cntCheck;
-                // With nothing selected no response will ever call DecCountAll, so the finish flag
-                // is set now.
-                if (cntCheck == 0)
-                {
-                    IsFinishExecSignalOff.Value = true;
-                    return;
-                }
-
                 // The first pass only sizes _cgiSet. Slots for unselected rows are left null.
                 var cgiCnt = 0;
                 foreach (var path in jsonInfo.Search)
@@ -113,15 +100,9 @@ namespace Norvilia.Models
                 _cgiSet = new AsCgiManagerSet[cgiCnt];
 
                 // Only selected rows paired with a matching entry get a request, so only they are
-                // counted.
-                _countFinishAll = 0;
-                for (var i = 0; i < cgiCnt && i < calibrationFirstInfoAry.Length; i++)
-                {
-                    if (calibrationFirstInfoAry[i].IsSelected.Value == true)
-                    {
-                        _countFinishAll += 1;
-                    }
-                }
+                // counted. With none, no response will ever call DecCountAll, so the finish flag is
+                // set now.
+                _countFinishAll = calibrationFirstInfoAry.Take(cgiCnt).Count(item => item.IsSelected.Value == true);
                 if (_countFinishAll == 0)
                 {
                     IsFinishExecSignalOff.Value = true;
